@@ -1,0 +1,9 @@
+using Nortaza.EEP;
+
+namespace Nortaza.Gateway
+{   
+    public class CmdRslt
+    {
+        public object Data { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Nortaza.Gateway
+{
+    public delegate void DataRefreshedEventHandler(object sender, DataRefreshedEventArgs e);
+}

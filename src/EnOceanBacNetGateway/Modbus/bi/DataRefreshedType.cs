@@ -1,0 +1,8 @@
+namespace Nortaza.Gateway
+{
+    public enum DataRefreshedType
+    {
+        ConfigData,
+        VolatileData
+    }
+}

@@ -1,0 +1,7 @@
+namespace Nortaza.Gateway
+{
+    interface ICloneable<out T>
+    {
+        T Clone();
+    }
+}

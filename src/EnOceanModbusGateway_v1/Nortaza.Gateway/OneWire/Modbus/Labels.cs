@@ -1,0 +1,15 @@
+using Nortaza.Gateway.EnOcean.Modbus;
+using Nortaza.Gateway.IO;
+
+namespace Nortaza.Gateway.OneWire.Modbus
+{
+    public class ChannelLabel : Label
+    {
+        public ChannelLabel(IModbusMaster modbusMaster, int channelNumber) : base(modbusMaster, channelNumber, 10000, 100) { }
+
+        protected override ushort CalculateIndex()
+        {
+            return (ushort)ChannelNumber;
+        }
+    }
+}

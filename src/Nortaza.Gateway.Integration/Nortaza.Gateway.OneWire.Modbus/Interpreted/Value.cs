@@ -1,0 +1,81 @@
+using Nortaza.Gateway.IO;
+using System;
+
+namespace Nortaza.Gateway.OneWire.Modbus.Interpreted
+{
+    internal partial class Value : IValue
+    {
+        private object _raw;
+        private object _interpreted;
+
+        public Value(IValueInstructions instructions)
+        {
+            ValueInstructions = instructions;
+        }
+
+        public string Name
+        {
+            get { return ValueInstructions.Name; }
+        }
+
+        public object Raw
+        {
+            get { return _raw; }
+            set
+            {
+                _interpreted = RawToInterpreted(value);
+                _raw = value;
+            }
+        }
+
+        public object Interpreted
+        {
+            get { return _interpreted; }
+            set
+            {
+                _raw = InterpretedToRaw(value);
+                _interpreted = value;
+            }
+        }
+
+        public IValueInstructions ValueInstructions { get; }
+
+        protected virtual object RawToInterpreted(object raw)
+        {
+            var instr = ValueInstructions;
+            var val = Convert.ToInt32(raw);
+            double valWithMultiplier;
+            var s = "";
+            switch (instr.Type)
+            {
+                case DataType.Bool:
+                    s = (val != 0).ToString();
+                    break;
+                case DataType.Int16:
+                    valWithMultiplier = val * instr.Multiplier;
+                    s = ((Int16)valWithMultiplier).ToString();
+                    break;
+                case DataType.UInt16:
+                    valWithMultiplier = val * instr.Multiplier;
+                    s = ((UInt16)valWithMultiplier).ToString();
+                    break;
+                case DataType.Double:
+                    valWithMultiplier = val * instr.Multiplier;
+                    s = valWithMultiplier.ToString();
+                    break;
+                default:
+                    s = raw.ToString();
+                    break;
+            }
+
+            var unit = instr.Unit;
+            unit = unit != null && unit.Length > 0 ? " " + unit : unit;
+            return s + unit;
+        }
+
+        public override string ToString()
+        {
+            return string.Format("{0} = {1}", Name, Interpreted);
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Nortaza.Gateway.EnOcean.Modbus
+{
+    public delegate void LogReadEventHandler(object sender, LogReadEventArgs e);
+}

@@ -1,0 +1,10 @@
+namespace Nortaza.Gateway.EnOcean.Modbus
+{
+    internal class NullCompressionInfoProvider : ICompressionInfoProvider
+    {
+        public bool IsCompressed
+        {
+            get { return false; }
+        }
+    }
+}

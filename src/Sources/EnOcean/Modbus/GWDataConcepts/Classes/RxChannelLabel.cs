@@ -1,0 +1,16 @@
+using Nortaza.Gateway.IO;
+
+namespace Nortaza.Gateway.EnOcean.Modbus
+{
+    public class RxChannelLabel : Label
+    {
+        public RxChannelLabel(IModbusMaster modbusMaster, int channelNumber)
+            : base(modbusMaster, channelNumber, 10000, 100)
+        { }
+
+        protected override ushort CalculateIndex()
+        {
+            return (ushort)ChannelNumber;
+        }
+    }
+}
