@@ -5,7 +5,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
-    using System.Linq.Dynamic;
+    using System.Linq.Dynamic.Core;
     using System.Xml.Linq;
     using System.Xml.XPath;
     using Nortaza.Gateway.Properties;
@@ -157,7 +157,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
         {
             try
             {
-                return DynamicExpression.ParseLambda<ushort[], double>(text.Replace("vals", "it")).Compile();
+                return DynamicExpressionParser.ParseLambda<ushort[], double>(null, false, text.Replace("vals", "it")).Compile();
             }
             catch (Exception)
             {

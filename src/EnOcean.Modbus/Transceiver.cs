@@ -54,7 +54,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
         internal void OnDataRefreshed(object sender, DataRefreshedEventArgs e)
         {
             var eType = e.EventType;
-            if (eType != DataRefreshedType.GetServiceRegisters)
+            if (eType != DataRefreshedType.ConfigData)
             {
                 return;
             }
@@ -66,7 +66,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 
         internal void OnDataRefreshedBackward(object sender, DataRefreshedEventArgs e)
         {
-            if (e.EventType != DataRefreshedType.GetServiceRegisters)
+            if (e.EventType != DataRefreshedType.ConfigData)
             {
                 return;
             }

@@ -16,7 +16,7 @@ namespace Nortaza.Gateway.OneWire.Modbus.Interpreted
 
         public static RomCode CreateFromRegisters(ushort[] regs)
         {
-            Utility.CheckLengthThrow(regs, 4, nameof(regs));
+            Nortaza.Gateway.EnOcean.Modbus.Utility.CheckLengthThrow(regs, 4, nameof(regs));
             var romCode = new RomCode(
                 (byte)(regs[0] >> 8),
                 (byte)regs[0],

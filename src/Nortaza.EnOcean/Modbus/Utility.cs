@@ -85,7 +85,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
             }
         }
 
-        internal static void CheckLengthThrow<T>(ICollection<T> data, int expectedLen, string propName)
+        internal static void CheckLengthThrow<T>(this ICollection<T> data, int expectedLen, string propName)
         {
             if (data.Count != expectedLen)
                 throw new ArgumentException(string.Format("The number of input registers must be {0} but is {1}.", expectedLen, data.Count), propName);

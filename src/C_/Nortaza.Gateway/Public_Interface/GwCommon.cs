@@ -1,4 +1,3 @@
-using Nortaza.EEP;
 
 namespace Nortaza.Gateway
 {   

@@ -3,6 +3,7 @@ using Nortaza.Gateway.EnOcean.Modbus;
 using System;
 using System.Collections.Generic;
 using EnOcC = Nortaza.Gateway.EnOcean.Modbus.EnOcModbus.ConvUtils;
+using EnOcModbus = Nortaza.Gateway.EnOcean.Modbus.EnOcModbus;
 
 namespace Nortaza.Gateway
 {

@@ -73,6 +73,23 @@ namespace Nortaza.Gateway.OneWire.Modbus.Interpreted
             return s + unit;
         }
 
+        protected virtual object InterpretedToRaw(object interpreted)
+        {
+            var instr = ValueInstructions;
+            var s = Convert.ToString(interpreted).Split(' ')[0];
+            switch (instr.Type)
+            {
+                case DataType.Bool:
+                    return (ushort)(bool.Parse(s) ? 1 : 0);
+                case DataType.Int16:
+                case DataType.UInt16:
+                case DataType.Double:
+                    return (ushort)(int)Math.Round(double.Parse(s) / instr.Multiplier);
+                default:
+                    return interpreted;
+            }
+        }
+
         public override string ToString()
         {
             return string.Format("{0} = {1}", Name, Interpreted);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading;
 using System.Xml.Serialization;
-using Nortaza.Gateway.Diagnostic;
 using Nortaza.Gateway.EnOcean.Modbus;
 using Nortaza.Gateway.EnOcean.Modbus.EnOcModbus;
 using Nortaza.Gateway.IO;

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Nortaza.Gateway.OneWire.Modbus.Interpreted
+{
+    public interface IValues : IReadOnlyList<IValue>
+    {
+    }
+}
