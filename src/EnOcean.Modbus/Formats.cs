@@ -14,8 +14,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
     {
         private static readonly XDocument xmlRxValues;
         private static readonly XDocument xmlTxValues;
-        private static readonly Dictionary<string, Format> loadedFormatsRx = new Dictionary<string, Format>();
-        private static readonly Dictionary<string, Format> loadedFormatsTx = new Dictionary<string, Format>();
+        private static readonly ConcurrentDictionary<string, Format> loadedFormatsRx = new ConcurrentDictionary<string, Format>();
+        private static readonly ConcurrentDictionary<string, Format> loadedFormatsTx = new ConcurrentDictionary<string, Format>();
         public const string Byte = "s8";
         public const string SByte = "u8";
         public const string Ushort = "u16";
@@ -48,7 +48,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
                     format = loadedFormatsRx[Eep.Null.ToString()];
                 }
 
-                loadedFormatsRx.Add(sEep, format);
+                loadedFormatsRx[sEep] = format;
             }
 
             return format;
@@ -68,7 +68,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
                     format = loadedFormatsTx[Eep.Null.ToString()];
                 }
 
-                loadedFormatsTx.Add(sEep, format);
+                loadedFormatsTx[sEep] = format;
             }
 
             return format;
