@@ -44,6 +44,7 @@ namespace Nortaza.Gateway.OneWire.Modbus
         {
             DataReader.UpdateGatewayData(this.ServiceRegisters);
             DataReader.UpdateDataAllChannels(ListFoundRomCode);
+            DataReader.UpdateDataAllChannels(ListErrorCounter);
             DataReader.UpdateDataAllChannels(ListChannelValues);
             OnDataRefreshed(DataRefreshedEventArgs.Volatile);
         }
