@@ -80,6 +80,9 @@ namespace Nortaza.Gateway.Tests
             r[900] = 1;
             new ushort[] { 8, 7, 6, 5, 0xA5, 2, 5, 1 }.CopyTo(r, 911);
             r[960] = 0xFF;
+            r[1011] = 0xFFFF;
+            new ushort[] { 4, 3, 2, 1, 0xA5, 2, 5, 0x002, 70, 3 }.CopyTo(r, 1012);
+            r[1030] = 11;
             var gateway = Factory.CreateInterpretedEnOceanModbus(memory);
             var log = new TelegramLog();
             gateway.Log = log;
@@ -93,6 +96,11 @@ namespace Nortaza.Gateway.Tests
             Assert.Equal(0xD2, compressed.RawRorg);
             Assert.Equal(new byte[] { 0x11, 0x22, 0x33, 0x44, 0, 0, 0, 0, 0, 0, 0, 0 }, compressed.RawData);
             Assert.Equal(new byte[] { 0x11, 0x22, 0x33, 0x44 }, gateway.RxChannels[1].RawData);
+            Assert.Equal(CommandResult.CommandOK, gateway.CommandResult);
+            Assert.Equal(11, gateway.RS485.PortCounters.Rx);
+            var newDevice = gateway.NewDevice;
+            Assert.Equal((EnOceanID.Parse("01-02-03-04"), Eep.Parse("A5-02-05"), Manufacturer.Thermokon, 70, 3),
+                (newDevice.SenderID, newDevice.Eep, newDevice.Manufacturer, newDevice.SignalStrength, newDevice.TelegramCounter));
             var item = Assert.Single(log.Items);
             Assert.Equal((1, MessageDirection.Rx), (item.Channel, item.Direction));
             Assert.Equal(EnOceanID.Parse("05-06-07-08"), item.SenderID);
