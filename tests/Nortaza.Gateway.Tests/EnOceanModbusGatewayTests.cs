@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Xml.Serialization;
 using Nortaza.Gateway.EnOcean;
 using Nortaza.Gateway.EnOcean.Modbus.EnOcModbus;
 using Nortaza.Gateway.IO;
 using Nortaza.Gateway.Stubs;
 using Xunit;
+using static Nortaza.Gateway.Tests.TestHelpers;
 
 namespace Nortaza.Gateway.Tests
 {
@@ -22,8 +22,6 @@ namespace Nortaza.Gateway.Tests
             Eep.Parse(eep).ToRegisters().CopyTo(registers, 404 + 10 * channel);
             registers[407 + 10 * channel] = manufacturer;
         }
-
-        static ushort[] Range(ushort[] registers, int start, int count) => registers.Skip(start).Take(count).ToArray();
 
         [Fact]
         public void LoadConfig_ReadsVersionsPortChannelsAndDevices()
@@ -207,10 +205,7 @@ namespace Nortaza.Gateway.Tests
             WriteRxChannel(source.Registers, 0, "01-02-03-04", "A5-02-05", 0x002);
             var gateway = Factory.CreateInterpretedEnOceanModbus(source);
             gateway.LoadConfig(CancellationToken.None);
-            var serializer = new XmlSerializer(typeof(InterpretedEnOceanModbusGateway));
-            var xml = new StringWriter();
-            serializer.Serialize(xml, gateway);
-            var copy = (IGateway)serializer.Deserialize(new StringReader(xml.ToString()));
+            var copy = XmlCopy((InterpretedEnOceanModbusGateway)gateway);
             var target = new ModbusRegisterMemory();
             var targetGateway = Factory.CreateInterpretedEnOceanModbus(target);
             targetGateway.LoadConfig(CancellationToken.None);

@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Xml.Serialization;
 using Nortaza.Gateway.EnOcean.Modbus.EnOcModbus;
 using BaudRate = Nortaza.Gateway.EnOcean.Modbus.EnOcModbus.BaudRate;
 using Parity = Nortaza.Gateway.EnOcean.Modbus.EnOcModbus.Parity;
@@ -10,6 +8,7 @@ using StopBits = Nortaza.Gateway.EnOcean.Modbus.EnOcModbus.StopBits;
 using Nortaza.Gateway.OneWire.Modbus.Interpreted;
 using Nortaza.Gateway.Stubs;
 using Xunit;
+using static Nortaza.Gateway.Tests.TestHelpers;
 using CommandResult = Nortaza.Gateway.OneWire.Modbus.Interpreted.CommandResult;
 using ErrorCode = Nortaza.Gateway.OneWire.Modbus.Interpreted.ErrorCode;
 
@@ -19,8 +18,6 @@ namespace Nortaza.Gateway.Tests
     {
         static readonly GatewayFactory Factory = new GatewayFactory();
         static readonly RomCode Thermometer = RomCode.Parse("28FF112233445566");
-
-        static ushort[] Range(ushort[] registers, int start, int count) => registers.Skip(start).Take(count).ToArray();
 
         [Fact]
         public void LoadConfig_ReadsVersionsLinesPowerAndChannels()
@@ -127,10 +124,7 @@ namespace Nortaza.Gateway.Tests
             Assert.Equal(new ushort[] { 4, 96, 0, 0, 1, 2 }, Range(source.Registers, 1001, 6));
             Assert.Equal((5, 2), (source.Registers[1053], source.Registers[1055]));
 
-            var serializer = new XmlSerializer(typeof(InterpretedOneWireModbusGateway));
-            var xml = new StringWriter();
-            serializer.Serialize(xml, gateway);
-            var copy = (IGateway)serializer.Deserialize(new StringReader(xml.ToString()));
+            var copy = XmlCopy((InterpretedOneWireModbusGateway)gateway);
             var target = new ModbusRegisterMemory();
             var targetGateway = Factory.CreateInterpretedOneWireModbus(target);
             targetGateway.LoadConfig(CancellationToken.None);
