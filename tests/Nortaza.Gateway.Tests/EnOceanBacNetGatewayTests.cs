@@ -7,6 +7,7 @@ using Nortaza.Gateway.EnOcean;
 using Nortaza.Gateway.EnOcean.BacNet;
 using Nortaza.Gateway.Stubs;
 using Xunit;
+using static Nortaza.Gateway.Tests.TestHelpers;
 
 namespace Nortaza.Gateway.Tests
 {
@@ -123,7 +124,7 @@ namespace Nortaza.Gateway.Tests
             var config = new EnOceanBacNetGatewayData();
             config.GatewaySettings.MstpAddress = 21;
             config.RxChannels[1].SenderID = EnOceanID.Parse("01-02-03-04");
-            var source = Factory.CreateEnOceanBacNet(config, new HidDeviceStandIn());
+            var source = Factory.CreateEnOceanBacNet(XmlCopy(config), new HidDeviceStandIn());
             var device = new HidDeviceStandIn();
             var gateway = Factory.CreateEnOceanBacNet(device);
 

@@ -8,13 +8,13 @@ namespace Nortaza.Gateway.Tests
     {
         public static ushort[] Range(ushort[] registers, int start, int count) => registers.Skip(start).Take(count).ToArray();
 
-        // Serialises the gateway with XmlSerializer and deserialises it again, as a caller saves and restores a configuration.
-        public static IGateway XmlCopy<TGateway>(TGateway gateway)
+        // Serialises a gateway or its data with XmlSerializer and deserialises it again, as a caller saves and restores a configuration.
+        public static T XmlCopy<T>(T value)
         {
-            var serializer = new XmlSerializer(typeof(TGateway));
+            var serializer = new XmlSerializer(typeof(T));
             var xml = new StringWriter();
-            serializer.Serialize(xml, gateway);
-            return (IGateway)serializer.Deserialize(new StringReader(xml.ToString()));
+            serializer.Serialize(xml, value);
+            return (T)serializer.Deserialize(new StringReader(xml.ToString()));
         }
     }
 }

@@ -132,7 +132,14 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 		[XmlElement(ElementName = "gatewaySettings")]
 		public GatewaySettings GatewaySettings { get; set; } = new GatewaySettings();
 
+		[XmlArray(ElementName = "RxChannels")]
 		[XmlArrayItem(ElementName = "RxCh")]
+		public RxChannel[] RxChannelsSer {
+			get { var channels = new RxChannel[RxChannels.Count]; RxChannels.CopyTo(channels, 0); return channels; }
+			set { RxChannels = new Collection<RxChannel>(new List<RxChannel>(value)); }
+		}
+
+		[XmlIgnore]
 		public Collection<RxChannel> RxChannels { get; set; } = new Collection<RxChannel>();
 
 		public EnOceanBacNetGatewayData()
