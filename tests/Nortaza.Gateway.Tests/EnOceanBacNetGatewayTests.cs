@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using Nortaza.Gateway.EnOcean;
 using Nortaza.Gateway.EnOcean.BacNet;
