@@ -44,7 +44,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.DataInterpretation
 				case "e": _text = vf.Multiplier(values) != 1 ? $"{(short)value * vf.Multiplier(values)} {vf.Unit}" : $"{(short)value} {vf.Unit}"; break;
 				case "b": _text = vf.Multiplier(values) != 1 ? $"{(short)value * vf.Multiplier(values)} {vf.Unit}" : $"{(short)value} {vf.Unit}"; break;
 				case "u16":
-				default: _text = vf.Multiplier(values) != 1 ? $"{(short)value * vf.Multiplier(values)} {vf.Unit}" : $"{(short)value} {vf.Unit}"; break;
+				default: _text = vf.Multiplier(values) != 1 ? $"{value * vf.Multiplier(values)} {vf.Unit}" : $"{value} {vf.Unit}"; break;
 			}
 			this._raw = value;
 		}

@@ -69,7 +69,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
                 case Formats.Ushort:
                 default:
                     {
-                        _text = vf.Multiplier(values) == 1 ? (((short)value) + " " + vf.Unit) : (((short)value) * vf.Multiplier(values)) + " " + vf.Unit;
+                        _text = vf.Multiplier(values) == 1 ? (value + " " + vf.Unit) : (value * vf.Multiplier(values)) + " " + vf.Unit;
                         break;
                     }
             }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using Nortaza.Gateway.EnOcean;
 using Nortaza.Gateway.EnOcean.Modbus.EnOcModbus;
-using Nortaza.Gateway.IO;
 using Nortaza.Gateway.Stubs;
 using Xunit;
 using static Nortaza.Gateway.Tests.TestHelpers;
@@ -99,10 +98,15 @@ namespace Nortaza.Gateway.Tests
             var newDevice = gateway.NewDevice;
             Assert.Equal((EnOceanID.Parse("01-02-03-04"), Eep.Parse("A5-02-05"), Manufacturer.Thermokon, 70, 3),
                 (newDevice.SenderID, newDevice.Eep, newDevice.Manufacturer, newDevice.SignalStrength, newDevice.TelegramCounter));
+            Assert.True(newDevice.IsFuncTypeKnown);
             var item = Assert.Single(log.Items);
             Assert.Equal((1, MessageDirection.Rx), (item.Channel, item.Direction));
             Assert.Equal(EnOceanID.Parse("05-06-07-08"), item.SenderID);
             Assert.Equal(Eep.Parse("A5-02-05"), item.Eep);
+
+            r[1017] = r[1018] = 9999;
+            gateway.GetPoller().PollNow();
+            Assert.False(newDevice.IsFuncTypeKnown);
         }
 
         [Fact]
@@ -162,6 +166,9 @@ namespace Nortaza.Gateway.Tests
             Assert.Throws<ArgumentException>(() => gateway.SaveTxChannel(tx, 60));
             Assert.Throws<ArgumentException>(() => gateway.ClearRxChannel(40));
             Assert.Throws<ArgumentException>(() => gateway.ClearTxChannel(60));
+
+            var writer = new EnOcean.Modbus.GatewayDataWriter(new FailingMaster(memory, 1));
+            Assert.Throws<Exception>(() => writer.WriteDataOneChannel(Factory.CreateRawEnOceanModbus(memory).RxChannelListID[3], false));
         }
 
         [Fact]
@@ -221,27 +228,6 @@ namespace Nortaza.Gateway.Tests
             var rawCopy = Factory.CreateRawEnOceanModbus(new ModbusRegisterMemory());
             rawCopy.GetConfigFrom(raw);
             Assert.Equal(raw.RxChannelListID[0].ToRegisters(), rawCopy.RxChannelListID[0].ToRegisters());
-        }
-
-        class FailingMaster : IModbusMaster
-        {
-            readonly IModbusMaster inner;
-            int failures;
-
-            public FailingMaster(IModbusMaster inner, int failures)
-            {
-                this.inner = inner;
-                this.failures = failures;
-            }
-
-            public ushort[] Send03(ushort startAddress, ushort numberOfPoints)
-            {
-                if (failures-- > 0) throw new IOException("line broken");
-                return inner.Send03(startAddress, numberOfPoints);
-            }
-
-            public void Send06(ushort registerAddress, ushort data) => inner.Send06(registerAddress, data);
-            public void Send16(ushort startAddress, ushort[] data) => inner.Send16(startAddress, data);
         }
 
         [Fact]

@@ -17,6 +17,7 @@ namespace Nortaza.Gateway.Tests
             memory.Registers[0] = 215;
             new ushort[] { 0xA5, 0x7E, 0x7E }.CopyTo(memory.Registers, 414);
             memory.Registers[10] = 7;
+            memory.Registers[11] = 40000;
             var gateway = new GatewayFactory().CreateInterpretedEnOceanModbus(memory);
 
             gateway.LoadConfig(CancellationToken.None);
@@ -31,6 +32,7 @@ namespace Nortaza.Gateway.Tests
             Assert.Equal("Unknown profile", unknown.Label);
             Assert.Equal("Value 1", unknown[0].Name);
             Assert.Equal(7, unknown[0].Raw);
+            Assert.Equal("40000 ", unknown[1].Text);
         }
 
         [Fact]

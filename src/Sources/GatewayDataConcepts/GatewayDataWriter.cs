@@ -117,7 +117,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
                 catch (Exception e)
                 {
                     tryCounter++;
-                    if (tryCounter > 3)
+                    if (tryCounter > 3 || !useRetries)
                     {
                         throw new Exception(string.Format("Writing of {0}.Ch{1} failed.", typeof (TData).Name,
                             data.ChannelNumber), e);

@@ -617,7 +617,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 
 		public bool IsFuncTypeKnown
 		{
-                        get { return this.rd.NewDevice.Eep[1] != 9999 || this.rd.NewDevice.Eep[2] == 9999; }
+                        get { return this.rd.NewDevice.Eep[1] != 9999 && this.rd.NewDevice.Eep[2] != 9999; }
 		}
 
 		public Manufacturer Manufacturer { get; set; } = ConvUtils.InitEnum<Manufacturer>();
