@@ -53,6 +53,10 @@ namespace Nortaza.Gateway.Tests
             value.Raw = (ushort)0;
             value.Interpreted = text;
             Assert.Equal((ushort)401, value.Raw);
+
+            memory.Registers[4] = 0xFF5E;
+            gateway.GetPoller().PollNow();
+            Assert.Equal($"{-10.125} °C", gateway.Channels[0].ValuesI[0].Interpreted);
         }
 
         [Fact]

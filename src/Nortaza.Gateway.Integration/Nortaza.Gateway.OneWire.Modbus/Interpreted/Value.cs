@@ -52,7 +52,7 @@ namespace Nortaza.Gateway.OneWire.Modbus.Interpreted
                     s = (val != 0).ToString();
                     break;
                 case DataType.Int16:
-                    valWithMultiplier = val * instr.Multiplier;
+                    valWithMultiplier = (Int16)val * instr.Multiplier;
                     s = ((Int16)valWithMultiplier).ToString();
                     break;
                 case DataType.UInt16:
@@ -60,7 +60,7 @@ namespace Nortaza.Gateway.OneWire.Modbus.Interpreted
                     s = ((UInt16)valWithMultiplier).ToString();
                     break;
                 case DataType.Double:
-                    valWithMultiplier = val * instr.Multiplier;
+                    valWithMultiplier = (Int16)val * instr.Multiplier;
                     s = valWithMultiplier.ToString();
                     break;
                 default:

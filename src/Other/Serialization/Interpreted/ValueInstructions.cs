@@ -96,6 +96,17 @@ namespace Nortaza.Gateway.OneWire.Modbus.Interpreted
             {
                 _max = double.Parse(Max, CultureInfo.InvariantCulture);
             }
+
+            if (Enum != null && Enum != "0")
+            {
+                var enums = new Dictionary<int, string>();
+                foreach (var keyValue in Enum.Split(';'))
+                {
+                    var parts = keyValue.Split(':');
+                    enums.Add(int.Parse(parts[0], CultureInfo.InvariantCulture), parts[1]);
+                }
+                _enum = enums;
+            }
         }
 
         static readonly Dictionary<string, DataType> DataTypeMappings = new Dictionary<string, DataType>

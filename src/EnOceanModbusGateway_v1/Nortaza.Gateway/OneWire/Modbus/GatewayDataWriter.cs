@@ -68,7 +68,7 @@ namespace Nortaza.Gateway.OneWire.Modbus
                 catch (Exception exc)
                 {
                     retryNumber++;
-                    if (retryNumber > 3)
+                    if (retryNumber > 3 || !useRetries)
                         throw new Exception($"Writing of {typeof(TData).Name}.Ch{data.ChannelNumber} failed.", exc);
                     currentSleep += sleepTime * retryNumber;
                     Thread.Sleep(currentSleep);
