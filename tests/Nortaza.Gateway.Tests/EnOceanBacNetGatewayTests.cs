@@ -59,6 +59,8 @@ namespace Nortaza.Gateway.Tests
                 (channel.SenderID, channel.Eep, channel.Manufacturer));
             Assert.Equal((215, -60, 1, "Hall"), (channel.V1, channel.Signal, channel.Counter, channel.Name));
             Assert.False(channel.IsEmpty);
+            var read = GatewayDataReader.GetHidReader(device).Read(gateway.Data.RxChannels.Take(1)).Single();
+            Assert.Equal((1, EnOceanID.Parse("01-02-03-04")), (read.ChannelNumber, read.SenderID));
 
             device.SetReply(new byte[] { 3 }, Reply(1, 4, 3, 2, 1, 0xF6, 15, 15, 0x27, 0x0F));
             gateway.LoadConfig(CancellationToken.None);

@@ -83,7 +83,7 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 
             public override RxChannel Read(RxChannel data)
             {
-                var result = new RxChannel();
+                var result = new RxChannel { ChannelNumber = data.ChannelNumber };
                 Refresh(result);
                 return result;
             }
