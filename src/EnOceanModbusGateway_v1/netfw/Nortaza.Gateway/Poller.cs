@@ -7,6 +7,7 @@ namespace Nortaza.Gateway
         const double defaultInterval = 666;
 
         readonly System.Timers.Timer _pollingTimer;
+        readonly object _sync = new object();
         Action _afterBusy;
         bool _isBusy;
         bool _isRunning;
@@ -40,7 +41,7 @@ namespace Nortaza.Gateway
             }
             finally
             {
-                _isBusy = false;
+                lock (_sync) _isBusy = false;
                 _afterBusy?.Invoke();
             }
         }
@@ -66,6 +67,8 @@ namespace Nortaza.Gateway
 
         void OnTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
+            // PollNow's finally clears _isBusy under the same lock, so the deferred action is either set before it runs or not needed.
+            System.Threading.Monitor.Enter(_sync);
             if (_isBusy)
             {
                 _pollingTimer.Enabled = false;
@@ -78,9 +81,11 @@ namespace Nortaza.Gateway
                         PollNow();
                     }
                 };
+                System.Threading.Monitor.Exit(_sync);
             }
             else
             {
+                System.Threading.Monitor.Exit(_sync);
                 PollNow();
             }
         }
