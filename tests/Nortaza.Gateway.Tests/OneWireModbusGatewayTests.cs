@@ -108,7 +108,7 @@ namespace Nortaza.Gateway.Tests
 
             gateway.RawOneWireModbusGateway.ListErrorCounter[3].Reset();
             Assert.Equal(0, r[5003]);
-        
+
             var writer = new OneWire.Modbus.GatewayDataWriter(new FailingMaster(memory, 1));
             Assert.Throws<Exception>(() => writer.WriteDataOneChannel(gateway.RawOneWireModbusGateway.ListChannelLabel[5], false));
         }
