@@ -35,14 +35,14 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         private static readonly Dictionary<Type, int> _channelCounts
             = new Dictionary<Type, int>
             {
-                { typeof(RxChannelValues), 40 },
-                { typeof(RxChannelID), 40 },
-                { typeof(RxChannelRawData), 40 },
-                { typeof(RxChannelPressac), 40 },
+                { typeof(RxChannelValues), GatewayMap.RxChannelsNumber },
+                { typeof(RxChannelID), GatewayMap.RxChannelsNumber },
+                { typeof(RxChannelRawData), GatewayMap.RxChannelsNumber },
+                { typeof(RxChannelPressac), GatewayMap.RxChannelsNumber },
 
-                { typeof(TxChannelID), 60 },
-                { typeof(RxChannelLabel), 40 },
-                { typeof(TxChannelLabel), 60 },
+                { typeof(TxChannelID), GatewayMap.TxChannelsNumber },
+                { typeof(RxChannelLabel), GatewayMap.RxChannelsNumber },
+                { typeof(TxChannelLabel), GatewayMap.TxChannelsNumber },
             };
 
         private static Dictionary<Type, GatewayDataConstructor> GatewayDataConstructors => _gatewayDataConstructors;

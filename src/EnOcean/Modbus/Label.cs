@@ -44,9 +44,9 @@ namespace Nortaza.Gateway.EnOcean.Modbus
             get { return _characters; }
             set
             {
-                if (value.Length > 40)
+                if (value.Length > GatewayMap.LabelsChannelUsedCharacters)
                 {
-                    System.Array.Resize(ref value, 40);
+                    System.Array.Resize(ref value, GatewayMap.LabelsChannelUsedCharacters);
                 }
 
                 ModbusMaster.Send16((ushort)(StartAddress + 2), value.Length == 0 ? new ushort[1] : value);

@@ -18,7 +18,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadRxValues(this IModbusMaster modbusMaster)
         {
-            return modbusMaster.Send03LargeBlock(0x0000, 40 * 10);
+            return modbusMaster.Send03LargeBlock(GatewayMap.RxValuesStart, GatewayMap.RxValuesLength);
         }
 
         /// <summary>
@@ -30,8 +30,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadRxChannelValues(this IModbusMaster modbusMaster, int channel)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            return modbusMaster.ReadOneChannelFromBlock(channel, 0x0000, 10);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.RxChannelsNumber);
+            return modbusMaster.ReadOneChannelFromBlock(channel, GatewayMap.RxValuesStart, GatewayMap.RxValuesChannelLength);
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadRxID(this IModbusMaster modbusMaster)
         {
-            return modbusMaster.Send03LargeBlock(0x0190, 40 * 10);
+            return modbusMaster.Send03LargeBlock(GatewayMap.RxIDStart, GatewayMap.RxIDLength);
         }
 
         /// <summary>
@@ -54,8 +54,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadRxChannelID(this IModbusMaster modbusMaster, int channel)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            return modbusMaster.ReadOneChannelFromBlock(channel, 0x0190, 10);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.RxChannelsNumber);
+            return modbusMaster.ReadOneChannelFromBlock(channel, GatewayMap.RxIDStart, GatewayMap.RxIDChannelLength);
         }
 
         /// <summary>
@@ -67,8 +67,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <param name="data">Written values.</param>
         public static void WriteRxChannelID(this IModbusMaster modbusMaster, int channel, ushort[] data)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            modbusMaster.WriteOneChannelToBlock(channel, 0x0190, 10, data);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.RxChannelsNumber);
+            modbusMaster.WriteOneChannelToBlock(channel, GatewayMap.RxIDStart, GatewayMap.RxIDChannelLength, data);
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadTelegramLog(this IModbusMaster modbusMaster)
         {
-            return modbusMaster.Send03(0x0384, 100);
+            return modbusMaster.Send03(GatewayMap.TelegramLogStart, GatewayMap.TelegramLogLength);
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadTelegramLogRx(this IModbusMaster modbusMaster)
         {
-            return modbusMaster.Send03(0x0384, 40);
+            return modbusMaster.Send03(GatewayMap.TelegramLogRxStart, GatewayMap.TelegramLogRxLength);
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadTelegramLogTx(this IModbusMaster modbusMaster)
         {
-            return modbusMaster.Send03(0x03C0, 24);
+            return modbusMaster.Send03(GatewayMap.TelegramLogTxStart, GatewayMap.TelegramLogTxLength);
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadRxChannelsIterator(this IModbusMaster modbusMaster)
         {
-            return modbusMaster.Send03(0x03B5, 11);
+            return modbusMaster.Send03(GatewayMap.RxChannelsIteratorStart, GatewayMap.RxChannelsIteratorLength);
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadServiceRegisters(this IModbusMaster modbusMaster)
         {
-            return modbusMaster.Send03(0x03E8, 70);
+            return modbusMaster.Send03(GatewayMap.ServiceRegistersStart, GatewayMap.ServiceRegistersLength);
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadRxRawData(this IModbusMaster modbusMaster)
         {
-            return modbusMaster.Send03LargeBlock(0x07D0, 40 * 10);
+            return modbusMaster.Send03LargeBlock(GatewayMap.RxRawDataStart, GatewayMap.RxRawDataLength);
         }
 
         /// <summary>
@@ -146,8 +146,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadRxChannelRawData(this IModbusMaster modbusMaster, int channel)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            return modbusMaster.ReadOneChannelFromBlock(channel, 0x07D0, 10);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.RxChannelsNumber);
+            return modbusMaster.ReadOneChannelFromBlock(channel, GatewayMap.RxRawDataStart, GatewayMap.RxRawChannelLength);
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadRxPressacData(this IModbusMaster modbusMaster)
         {
-            return modbusMaster.Send03LargeBlock(0x0BB8, 40 * 10);
+            return modbusMaster.Send03LargeBlock(GatewayMap.RxPressacDataStart, GatewayMap.RxPressacDataLength);
         }
 
         /// <summary>
@@ -170,8 +170,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadRxChannelPressacData(this IModbusMaster modbusMaster, int channel)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            return modbusMaster.ReadOneChannelFromBlock(channel, 0x0BB8, 10);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.RxChannelsNumber);
+            return modbusMaster.ReadOneChannelFromBlock(channel, GatewayMap.RxPressacDataStart, GatewayMap.RxPressacChannelLength);
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadTxID(this IModbusMaster modbusMaster)
         {
-            return modbusMaster.Send03LargeBlock(0x1388, 60 * 20);
+            return modbusMaster.Send03LargeBlock(GatewayMap.TxIDStart, GatewayMap.TxIDLength);
         }
 
         /// <summary>
@@ -194,8 +194,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadTxChannelID(this IModbusMaster modbusMaster, int channel)
         {
-            ThrowIfChannelOutOfRange(channel, 60);
-            return modbusMaster.ReadOneChannelFromBlock(channel, 0x1388, 20);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.TxChannelsNumber);
+            return modbusMaster.ReadOneChannelFromBlock(channel, GatewayMap.TxIDStart, GatewayMap.TxIDChannelLength);
         }
 
         /// <summary>
@@ -207,8 +207,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <param name="data">Written values.</param>
         public static void WriteTxChannelID(this IModbusMaster modbusMaster, int channel, ushort[] data)
         {
-            ThrowIfChannelOutOfRange(channel, 60);
-            modbusMaster.WriteOneChannelToBlock(channel, 0x1388, 20, data);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.TxChannelsNumber);
+            modbusMaster.WriteOneChannelToBlock(channel, GatewayMap.TxIDStart, GatewayMap.TxIDChannelLength, data);
         }
 
         /// <summary>
@@ -219,7 +219,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadRxLabels(this IModbusMaster modbusMaster)
         {
-            return modbusMaster.Send03LargeBlock(0x2710, 40 * 100);
+            return modbusMaster.Send03LargeBlock(GatewayMap.RxLabelsStart, GatewayMap.RxLabelsLength);
         }
 
         /// <summary>
@@ -231,10 +231,10 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadRxLabelsFast(this IModbusMaster modbusMaster)
         {
-            var result = new ushort[40 * 100];
-            for (int i = 0; i < 40; i++)
+            var result = new ushort[GatewayMap.RxLabelsLength];
+            for (int i = 0; i < GatewayMap.RxChannelsNumber; i++)
             {
-                modbusMaster.ReadRxChannelLabelFast(i).CopyTo(result, i * 100);
+                modbusMaster.ReadRxChannelLabelFast(i).CopyTo(result, i * GatewayMap.LabelsChannelLength);
             }
 
             return result;
@@ -249,8 +249,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadRxChannelLabel(this IModbusMaster modbusMaster, int channel)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            return modbusMaster.ReadOneChannelFromBlock(channel, 0x2710, 100);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.RxChannelsNumber);
+            return modbusMaster.ReadOneChannelFromBlock(channel, GatewayMap.RxLabelsStart, GatewayMap.LabelsChannelLength);
         }
 
         /// <summary>
@@ -263,9 +263,9 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadRxChannelLabelFast(this IModbusMaster modbusMaster, int channel)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            var result = new ushort[100];
-            modbusMaster.ReadOneChannelFromBlock(channel, 0x2710, 100, 42).CopyTo(result, 0);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.RxChannelsNumber);
+            var result = new ushort[GatewayMap.LabelsChannelLength];
+            modbusMaster.ReadOneChannelFromBlock(channel, GatewayMap.RxLabelsStart, GatewayMap.LabelsChannelLength, GatewayMap.LabelsChannelUsedLength).CopyTo(result, 0);
             return result;
         }
 
@@ -278,8 +278,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <param name="data">Written values.</param>
         public static void WriteRxChannelLabel(this IModbusMaster modbusMaster, int channel, ushort[] data)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            modbusMaster.WriteOneChannelToBlock(channel, 0x2710, 100, data);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.RxChannelsNumber);
+            modbusMaster.WriteOneChannelToBlock(channel, GatewayMap.RxLabelsStart, GatewayMap.LabelsChannelLength, data);
         }
 
         /// <summary>
@@ -291,9 +291,9 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <param name="data">Written values.</param>
         public static void WriteRxChannelLabelFast(this IModbusMaster modbusMaster, int channel, ushort[] data)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            Array.Resize(ref data, 42);
-            modbusMaster.WriteOneChannelToBlock(channel, 0x2710, 100, data);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.RxChannelsNumber);
+            Array.Resize(ref data, GatewayMap.LabelsChannelUsedLength);
+            modbusMaster.WriteOneChannelToBlock(channel, GatewayMap.RxLabelsStart, GatewayMap.LabelsChannelLength, data);
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadTxLabels(this IModbusMaster modbusMaster)
         {
-            return modbusMaster.Send03LargeBlock(0x36B0, 60 * 100);
+            return modbusMaster.Send03LargeBlock(GatewayMap.TxLabelsStart, GatewayMap.TxLabelsLength);
         }
 
         /// <summary>
@@ -316,10 +316,10 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadTxLabelsFast(this IModbusMaster modbusMaster)
         {
-            var result = new ushort[60 * 100];
-            for (int i = 0; i < 60; i++)
+            var result = new ushort[GatewayMap.TxLabelsLength];
+            for (int i = 0; i < GatewayMap.TxChannelsNumber; i++)
             {
-                modbusMaster.ReadTxChannelLabelFast(i).CopyTo(result, i * 100);
+                modbusMaster.ReadTxChannelLabelFast(i).CopyTo(result, i * GatewayMap.LabelsChannelLength);
             }
 
             return result;
@@ -334,8 +334,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadTxChannelLabel(this IModbusMaster modbusMaster, int channel)
         {
-            ThrowIfChannelOutOfRange(channel, 60);
-            return modbusMaster.ReadOneChannelFromBlock(channel, 0x36B0, 100);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.TxChannelsNumber);
+            return modbusMaster.ReadOneChannelFromBlock(channel, GatewayMap.TxLabelsStart, GatewayMap.LabelsChannelLength);
         }
 
         /// <summary>
@@ -348,9 +348,9 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <returns>Read values.</returns>
         public static ushort[] ReadTxChannelLabelFast(this IModbusMaster modbusMaster, int channel)
         {
-            ThrowIfChannelOutOfRange(channel, 60);
-            var result = new ushort[100];
-            modbusMaster.ReadOneChannelFromBlock(channel, 0x36B0, 100, 42).CopyTo(result, 0);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.TxChannelsNumber);
+            var result = new ushort[GatewayMap.LabelsChannelLength];
+            modbusMaster.ReadOneChannelFromBlock(channel, GatewayMap.TxLabelsStart, GatewayMap.LabelsChannelLength, GatewayMap.LabelsChannelUsedLength).CopyTo(result, 0);
             return result;
         }
 
@@ -363,8 +363,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <param name="data">Written values.</param>
         public static void WriteTxChannelLabel(this IModbusMaster modbusMaster, int channel, ushort[] data)
         {
-            ThrowIfChannelOutOfRange(channel, 60);
-            modbusMaster.WriteOneChannelToBlock(channel, 0x36B0, 100, data);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.TxChannelsNumber);
+            modbusMaster.WriteOneChannelToBlock(channel, GatewayMap.TxLabelsStart, GatewayMap.LabelsChannelLength, data);
         }
 
         /// <summary>
@@ -376,9 +376,9 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <param name="data">Written values.</param>
         public static void WriteTxChannelLabelFast(this IModbusMaster modbusMaster, int channel, ushort[] data)
         {
-            ThrowIfChannelOutOfRange(channel, 60);
-            Array.Resize(ref data, 42);
-            modbusMaster.WriteOneChannelToBlock(channel, 0x36B0, 100, data);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.TxChannelsNumber);
+            Array.Resize(ref data, GatewayMap.LabelsChannelUsedLength);
+            modbusMaster.WriteOneChannelToBlock(channel, GatewayMap.TxLabelsStart, GatewayMap.LabelsChannelLength, data);
         }
 
         #region Private methods

@@ -14,10 +14,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         public RxChannelID(IModbusMaster modbusMaster, int channelNumber)
             : base(modbusMaster, channelNumber)
         {
-            ushort addr = 400;
-            ushort length = 10;
-            StartAddress = (ushort)(addr + length*ChannelNumber);
-            NumberOfRegs = length;
+            StartAddress = (ushort)(GatewayMap.RxIDStart + GatewayMap.RxIDChannelLength * ChannelNumber);
+            NumberOfRegs = GatewayMap.RxIDChannelLength;
         }
 
         private ushort[] _senderID = new ushort[] { 0xFF, 0xFF, 0xFF, 0xFF };

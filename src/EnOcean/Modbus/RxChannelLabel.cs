@@ -5,7 +5,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
     public class RxChannelLabel : Label
     {
         public RxChannelLabel(IModbusMaster modbusMaster, int channelNumber)
-            : base(modbusMaster, channelNumber, 10000, 100)
+            : base(modbusMaster, channelNumber, GatewayMap.RxLabelsStart, GatewayMap.LabelsChannelLength)
         { }
 
         protected override ushort CalculateIndex()

@@ -17,10 +17,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         public RxChannelPressac(int channelNumber)
             : base(Nortaza.Gateway.IO.NullModbusMaster.Instance(), channelNumber)
         {
-            ushort addr = 3000;
-            ushort length = 10;
-            StartAddress = (ushort)(addr + length * ChannelNumber);
-            NumberOfRegs = length;
+            StartAddress = (ushort)(GatewayMap.RxPressacDataStart + GatewayMap.RxPressacChannelLength * ChannelNumber);
+            NumberOfRegs = GatewayMap.RxPressacChannelLength;
         }
         
         public override ushort StartAddress { get; }

@@ -15,9 +15,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         {
             public RxChannelIDRorg(IModbusMaster modbusMaster, int channel) : base(modbusMaster, channel)
             {
-                ushort START_ADDR = 400;
-                ushort NUM_REGS = 10;
-                StartAddress = (ushort)(START_ADDR + NUM_REGS * ChannelNumber + 4);
+                StartAddress = (ushort)(GatewayMap.RxIDStart + GatewayMap.RxIDChannelLength * ChannelNumber + 4);
                 NumberOfRegs = 1;
             }
 
@@ -48,10 +46,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <param name="channelNumber">The channel number.</param>
         public RxChannelRawData(IModbusMaster modbusMaster, int channelNumber) : base(modbusMaster, channelNumber)
         {
-            ushort START_ADDR = 2000;
-            ushort NUM_REGS = 10;
-            StartAddress = (ushort)(START_ADDR + NUM_REGS * ChannelNumber);
-            NumberOfRegs = NUM_REGS;
+            StartAddress = (ushort)(GatewayMap.RxRawDataStart + GatewayMap.RxRawChannelLength * ChannelNumber);
+            NumberOfRegs = GatewayMap.RxRawChannelLength;
 
             CompressionInfoProvider = new RxChannelIDRorg(modbusMaster, channelNumber);
         }

@@ -14,10 +14,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <param name="channelNumber">The channel number.</param>
         public RxChannelValues(int channelNumber) : base(NullModbusMaster.Instance(), channelNumber)
         {
-            ushort START_ADDR = 0;
-            ushort NUM_REGS = 10;
-            StartAddress = (ushort)(START_ADDR + NUM_REGS * ChannelNumber);
-            NumberOfRegs = NUM_REGS;
+            StartAddress = (ushort)(GatewayMap.RxValuesStart + GatewayMap.RxValuesChannelLength * ChannelNumber);
+            NumberOfRegs = GatewayMap.RxValuesChannelLength;
         }
 
         /// <summary>

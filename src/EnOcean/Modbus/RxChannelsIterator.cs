@@ -10,11 +10,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         public RxChannelsIterator()
             : base(NullModbusMaster.Instance())
         {
-            ushort start = 949;
-            ushort length = 11;
-
-            StartAddress = start;
-            NumberOfRegs = length;
+            StartAddress = GatewayMap.RxChannelsIteratorStart;
+            NumberOfRegs = GatewayMap.RxChannelsIteratorLength;
         }
 
 

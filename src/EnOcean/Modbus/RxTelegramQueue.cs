@@ -17,11 +17,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         public RxTelegramQueue()
             : base(NullModbusMaster.Instance())
         {
-            ushort start = 900;
-            ushort length = 40;
-
-            StartAddress = start;
-            NumberOfRegs = length;
+            StartAddress = GatewayMap.TelegramLogRxStart;
+            NumberOfRegs = GatewayMap.TelegramLogRxLength;
         }
 
 

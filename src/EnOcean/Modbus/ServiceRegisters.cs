@@ -42,10 +42,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// <param name="modbusMaster">The modbus master.</param>
         public ServiceRegisters(IModbusMaster modbusMaster) : base(modbusMaster)
         {
-            ushort START_ADDR = 1000;
-            ushort NUM_REGS = 70;
-            StartAddress = START_ADDR;
-            NumberOfRegs = NUM_REGS;
+            StartAddress = GatewayMap.ServiceRegistersStart;
+            NumberOfRegs = GatewayMap.ServiceRegistersLength;
         }
 
         /// <summary>
@@ -441,8 +439,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
             /// </summary>
             public NewDeviceData() : base(NullModbusMaster.Instance())
             {
-                StartAddress = 1012;
-                NumberOfRegs = 10; // NUM_REGS
+                StartAddress = GatewayMap.NewDeviceStart;
+                NumberOfRegs = GatewayMap.NewDeviceLength;
             }
 
             /// <summary>

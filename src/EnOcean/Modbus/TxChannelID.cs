@@ -15,10 +15,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         public TxChannelID(IModbusMaster modbusMaster, int channelNumber)
             : base(modbusMaster, channelNumber)
         {
-            ushort start = 5000;
-            ushort length = 20;
-            StartAddress = (ushort)(start + length * ChannelNumber);
-            NumberOfRegs = length;
+            StartAddress = (ushort)(GatewayMap.TxIDStart + GatewayMap.TxIDChannelLength * ChannelNumber);
+            NumberOfRegs = GatewayMap.TxIDChannelLength;
         }
 
 

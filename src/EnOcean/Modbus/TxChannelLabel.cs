@@ -8,13 +8,13 @@ namespace Nortaza.Gateway.EnOcean.Modbus
     {
 
         public TxChannelLabel(IModbusMaster modbusMaster, int channelNumber)
-        : base (modbusMaster, channelNumber, 14000, 100)
+        : base (modbusMaster, channelNumber, GatewayMap.TxLabelsStart, GatewayMap.LabelsChannelLength)
         {
         }
 
         protected override ushort CalculateIndex()
         {
-            return (ushort)(ChannelNumber + 40);
+            return (ushort)(ChannelNumber + GatewayMap.RxChannelsNumber);
         }
     }
 

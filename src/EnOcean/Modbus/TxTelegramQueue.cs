@@ -15,10 +15,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// </summary>
         public TxTelegramQueue() : base(NullModbusMaster.Instance())
         {
-            ushort START_ADDR = 960;
-            ushort NUM_REGS = 24;
-            StartAddress = START_ADDR;
-            NumberOfRegs = NUM_REGS;
+            StartAddress = GatewayMap.TelegramLogTxStart;
+            NumberOfRegs = GatewayMap.TelegramLogTxLength;
         }
 
         /// <summary>
