@@ -11,7 +11,7 @@ namespace Nortaza.Gateway.OneWire.Modbus
         private ushort[] _romCode = Nortaza.Gateway.OneWire.Modbus.Interpreted.RomCode.Max.ToRegisters();
 
         public ChannelValues(IModbusMaster modbusMaster, int channelNumber) :
-            base(modbusMaster, channelNumber, 0, 10)
+            base(modbusMaster, channelNumber, GatewayMap.ValuesStart, GatewayMap.ValuesChannelLength)
         {
         }
 

@@ -7,7 +7,7 @@ namespace Nortaza.Gateway.OneWire.Modbus
     {
         #region Constructors
 
-        public ErrorCounter(IModbusMaster modbusMaster, int channelNumber) : base(modbusMaster, channelNumber, 5000, 1) { }
+        public ErrorCounter(IModbusMaster modbusMaster, int channelNumber) : base(modbusMaster, channelNumber, GatewayMap.ErrorCountersStart, GatewayMap.ErrorCountersChannelLength) { }
 
         #endregion
 

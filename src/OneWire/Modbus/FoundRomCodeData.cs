@@ -9,7 +9,7 @@ namespace Nortaza.Gateway.OneWire.Modbus
 {
     public class FoundRomCodeData : ChannelData
     {
-        public FoundRomCodeData(int channelNumber) : base(NullModbusMaster.Instance(), channelNumber, 1100, 5) { }
+        public FoundRomCodeData(int channelNumber) : base(NullModbusMaster.Instance(), channelNumber, GatewayMap.FoundRomCodesStart, GatewayMap.FoundRomCodesChannelLength) { }
 
         public ushort[] RomCode { get; private set; } = Interpreted.RomCode.Min.ToRegisters();
         public ushort Index { get; private set; }

@@ -26,10 +26,10 @@ namespace Nortaza.Gateway.OneWire.Modbus
 
         static readonly Dictionary<Type, int> _channelCounts = new Dictionary<Type, int>
         {
-            {typeof(ChannelValues), 40 },
-            {typeof(FoundRomCodeData), 40 },
-            {typeof(ErrorCounter), 40 },
-            {typeof(ChannelLabel), 40 }
+            {typeof(ChannelValues), GatewayMap.ChannelsNumber },
+            {typeof(FoundRomCodeData), GatewayMap.ChannelsNumber },
+            {typeof(ErrorCounter), GatewayMap.ChannelsNumber },
+            {typeof(ChannelLabel), GatewayMap.ChannelsNumber }
         };
         public static Dictionary<Type, int> ChannelCounts => _channelCounts;
 

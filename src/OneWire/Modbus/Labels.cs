@@ -5,7 +5,7 @@ namespace Nortaza.Gateway.OneWire.Modbus
 {
     public class ChannelLabel : Label
     {
-        public ChannelLabel(IModbusMaster modbusMaster, int channelNumber) : base(modbusMaster, channelNumber, 10000, 100) { }
+        public ChannelLabel(IModbusMaster modbusMaster, int channelNumber) : base(modbusMaster, channelNumber, GatewayMap.LabelsStart, GatewayMap.LabelsChannelLength) { }
 
         protected override ushort CalculateIndex()
         {

@@ -10,119 +10,100 @@ namespace Nortaza.Gateway.OneWire.Modbus
     {
         public static ushort[] ReadValues(this IModbusMaster modbusMaster)
         {
-            return Nortaza.Gateway.IO.ModbusMasterExtensions.Send03LargeBlock(modbusMaster, 0, 400);
+            return Nortaza.Gateway.IO.ModbusMasterExtensions.Send03LargeBlock(modbusMaster, GatewayMap.ValuesStart, GatewayMap.ValuesLength);
         }
 
         public static ushort[] ReadChannelValues(this IModbusMaster modbusMaster, int channel)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            ushort startChannelAddress = 0;
-            ushort channelLength = 10;
-            return ReadOneChannelFromBlock(modbusMaster, channel, startChannelAddress, channelLength);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.ChannelsNumber);
+            return ReadOneChannelFromBlock(modbusMaster, channel, GatewayMap.ValuesStart, GatewayMap.ValuesChannelLength);
         }
 
         public static void WriteChannelValues(this IModbusMaster modbusMaster, int channel, ushort[] data)
         {
             //Only the first 4 registers of the channel values block are written
             var dataForWriting = ArrayExtensions.GetRange(data, 0, 4);
-            ThrowIfChannelOutOfRange(channel, 40);
-            ushort startChannelAddress = 0;
-            ushort channelLength = 10;
-            WriteOneChannelToBlock(modbusMaster, channel, startChannelAddress, channelLength, dataForWriting);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.ChannelsNumber);
+            WriteOneChannelToBlock(modbusMaster, channel, GatewayMap.ValuesStart, GatewayMap.ValuesChannelLength, dataForWriting);
         }
 
         public static ushort[] ReadServiceRegisters(this IModbusMaster modbusMaster)
         {
-            return modbusMaster.Send03(1000, 70);
+            return modbusMaster.Send03(GatewayMap.ServiceRegistersStart, GatewayMap.ServiceRegistersLength);
         }
 
         public static ushort[] ReadFoundRomCodes(this IModbusMaster modbusMaster)
         {
-            return Nortaza.Gateway.IO.ModbusMasterExtensions.Send03LargeBlock(modbusMaster, 1100, 200);
+            return Nortaza.Gateway.IO.ModbusMasterExtensions.Send03LargeBlock(modbusMaster, GatewayMap.FoundRomCodesStart, GatewayMap.FoundRomCodesLength);
         }
 
         public static ushort[] ReadChannelFoundRomCode(this IModbusMaster modbusMaster, int channel)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            ushort startChannelAddress = 1100;
-            ushort channelLength = 5;
-            return ReadOneChannelFromBlock(modbusMaster, channel, startChannelAddress, channelLength);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.ChannelsNumber);
+            return ReadOneChannelFromBlock(modbusMaster, channel, GatewayMap.FoundRomCodesStart, GatewayMap.FoundRomCodesChannelLength);
         }
 
         public static ushort[] ReadErrorCounters(this IModbusMaster modbusMaster)
         {
-            return Nortaza.Gateway.IO.ModbusMasterExtensions.Send03LargeBlock(modbusMaster, 5000, 40);
+            return Nortaza.Gateway.IO.ModbusMasterExtensions.Send03LargeBlock(modbusMaster, GatewayMap.ErrorCountersStart, GatewayMap.ErrorCountersLength);
         }
 
         public static ushort[] ReadChannelErrorCounter(this IModbusMaster modbusMaster, int channel)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            ushort startChannelAddress = 5000;
-            ushort channelLength = 1;
-            return ReadOneChannelFromBlock(modbusMaster, channel, startChannelAddress, channelLength);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.ChannelsNumber);
+            return ReadOneChannelFromBlock(modbusMaster, channel, GatewayMap.ErrorCountersStart, GatewayMap.ErrorCountersChannelLength);
         }
 
         public static void WriteChannelErrorCounter(this IModbusMaster modbusMaster, int channel, ushort[] data)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.ChannelsNumber);
 
-            ushort startChannelAddress = 5000;
-            ushort channelLength = 1;
-            WriteOneChannelToBlock(modbusMaster, channel, startChannelAddress, channelLength, data);
+            WriteOneChannelToBlock(modbusMaster, channel, GatewayMap.ErrorCountersStart, GatewayMap.ErrorCountersChannelLength, data);
         }
 
         public static ushort[] ReadLabels(this IModbusMaster modbusMaster)
         {
-            return Nortaza.Gateway.IO.ModbusMasterExtensions.Send03LargeBlock(modbusMaster, 10000, 4000);
+            return Nortaza.Gateway.IO.ModbusMasterExtensions.Send03LargeBlock(modbusMaster, GatewayMap.LabelsStart, GatewayMap.LabelsLength);
         }
 
         public static ushort[] ReadLabelsFast(this IModbusMaster modbusMaster)
         {
-            var registersLabel = new ushort[4000];
-            for (int channel = 0; channel < 40; channel++)
+            var registersLabel = new ushort[GatewayMap.LabelsLength];
+            for (int channel = 0; channel < GatewayMap.ChannelsNumber; channel++)
             {
                 var label = ReadChannelLabelFast(modbusMaster, channel);
-                label.CopyTo(registersLabel, 100 * channel);
+                label.CopyTo(registersLabel, GatewayMap.LabelsChannelLength * channel);
             }
             return registersLabel;
         }
 
         public static ushort[] ReadChannelLabel(this IModbusMaster modbusMaster, int channel)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            ushort startChannelAddress = 10000;
-            ushort channelLength = 100;
-            return ReadOneChannelFromBlock(modbusMaster, channel, startChannelAddress, channelLength);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.ChannelsNumber);
+            return ReadOneChannelFromBlock(modbusMaster, channel, GatewayMap.LabelsStart, GatewayMap.LabelsChannelLength);
         }
 
         public static ushort[] ReadChannelLabelFast(this IModbusMaster modbusMaster, int channel)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            ushort startChannelAddress = 10000;
-            ushort channelLength = 100;
-            ushort channelWorkingLength = 42;
-            var label = ReadOneChannelFromBlock(modbusMaster, channel, startChannelAddress, channelLength, channelWorkingLength);
-            var result = new ushort[100];
+            ThrowIfChannelOutOfRange(channel, GatewayMap.ChannelsNumber);
+            var label = ReadOneChannelFromBlock(modbusMaster, channel, GatewayMap.LabelsStart, GatewayMap.LabelsChannelLength, GatewayMap.LabelsChannelUsedLength);
+            var result = new ushort[GatewayMap.LabelsChannelLength];
             label.CopyTo(result, 0);
             return result;
         }
 
         public static void WriteChannelLabel(this IModbusMaster modbusMaster, int channel, ushort[] data)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
-            ushort startChannelAddress = 10000;
-            ushort channelLength = 100;
-            WriteOneChannelToBlock(modbusMaster, channel, startChannelAddress, channelLength, data);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.ChannelsNumber);
+            WriteOneChannelToBlock(modbusMaster, channel, GatewayMap.LabelsStart, GatewayMap.LabelsChannelLength, data);
         }
 
         public static void WriteChannelLabelFast(this IModbusMaster modbusMaster, int channel, ushort[] data)
         {
-            ThrowIfChannelOutOfRange(channel, 40);
+            ThrowIfChannelOutOfRange(channel, GatewayMap.ChannelsNumber);
 
-            ushort startChannelAddress = 10000;
-            ushort channelLength = 100;
-            Array.Resize(ref data, 42);
-            WriteOneChannelToBlock(modbusMaster, channel, startChannelAddress, channelLength, data);
+            Array.Resize(ref data, GatewayMap.LabelsChannelUsedLength);
+            WriteOneChannelToBlock(modbusMaster, channel, GatewayMap.LabelsStart, GatewayMap.LabelsChannelLength, data);
         }
 
         private static ushort[] ReadOneChannelFromBlock(IModbusMaster modbusMaster, int channel, ushort blockStart, ushort channelLength)

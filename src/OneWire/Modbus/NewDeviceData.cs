@@ -12,12 +12,12 @@ namespace Nortaza.Gateway.OneWire.Modbus
 
         public static NewDeviceData CreateLine1(IModbusMaster modbusMaster)
         {
-            return new NewDeviceData(modbusMaster, 1010);
+            return new NewDeviceData(modbusMaster, GatewayMap.NewDeviceLine1Start);
         }
 
         public static NewDeviceData CreateLine2(IModbusMaster modbusMaster)
         {
-            return new NewDeviceData(modbusMaster, 1020);
+            return new NewDeviceData(modbusMaster, GatewayMap.NewDeviceLine2Start);
         }
 
         public static NewDeviceData Null
@@ -28,7 +28,7 @@ namespace Nortaza.Gateway.OneWire.Modbus
         private NewDeviceData(IModbusMaster modbusMaster, ushort startAddr) : base(modbusMaster)
         {
             StartAddress = startAddr;
-            NumberOfRegs = 6;
+            NumberOfRegs = GatewayMap.NewDeviceLength;
         }
 
         public ushort[] RomCode { get; private set; } = new ushort[4];

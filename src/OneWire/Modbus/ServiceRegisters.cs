@@ -9,10 +9,8 @@ namespace Nortaza.Gateway.OneWire.Modbus
     {
         public ServiceRegisters(IModbusMaster modbusMaster) : base(modbusMaster)
         {
-            const ushort serviceRegistersStartAddress = 1000;
-            const ushort serviceRegisterNumberOfRegs = 70;
-            StartAddress = serviceRegistersStartAddress;
-            NumberOfRegs = serviceRegisterNumberOfRegs;
+            StartAddress = GatewayMap.ServiceRegistersStart;
+            NumberOfRegs = GatewayMap.ServiceRegistersLength;
             NewDeviceLine1 = NewDeviceData.CreateLine1(modbusMaster);
             NewDeviceLine2 = NewDeviceData.CreateLine2(modbusMaster);
         }
