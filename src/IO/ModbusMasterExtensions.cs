@@ -27,7 +27,7 @@ namespace Nortaza.Gateway.IO
                     startAddress += 125;
                     numberOfPoints -= 125;
 
-                    rslt = rslt.ConcatMy(modbusMaster.Send03LargeBlock(startAddress, numberOfPoints));
+                    rslt = rslt.Concat(modbusMaster.Send03LargeBlock(startAddress, numberOfPoints));
                 }
 
                 return rslt;

@@ -7,7 +7,7 @@ namespace Nortaza.Gateway.Utils
     #region Array extensions class
     static class ArrayExtensions
     {
-        internal static T[] ConcatMy<T>(this T[] first, T[] second)
+        internal static T[] Concat<T>(this T[] first, T[] second)
         {
             var offset = first.Length;
             Array.Resize(ref first, first.Length + second.Length);

@@ -121,7 +121,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         /// Gets the receiving channel list of Pressac switches data.
         /// </summary>
         /// <remarks>Pressac switches send a binary encoded bit array in addition to the
-        /// raw binary encoded 4BS data. Only switches and sensors that use Rorg=0xD2 (= 4BS)
+        /// raw binary encoded 4BS data. Only switches and sensors that use Rorg=0xD2 (= VLD)
         /// are supported. </remarks>
         /// <value>
         /// The receiving channel list of Pressac switches data.

@@ -37,8 +37,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus
 
         public static bool IsRawDataCompressed(byte rorg)
         {
-            const int RORG_4BS = 0xD2;
-            return rorg == RORG_4BS;
+            const int RORG_VLD = 0xD2;
+            return rorg == RORG_VLD;
         }
 
         public static IEnumerable<T> GetDifferent<T>(IReadOnlyList<T> sourceList, IReadOnlyList<T> targetList)

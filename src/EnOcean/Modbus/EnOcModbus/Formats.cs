@@ -16,8 +16,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
         private static readonly XDocument xmlTxValues;
         private static readonly ConcurrentDictionary<string, Format> loadedFormatsRx = new ConcurrentDictionary<string, Format>();
         private static readonly ConcurrentDictionary<string, Format> loadedFormatsTx = new ConcurrentDictionary<string, Format>();
-        public const string Byte = "s8";
-        public const string SByte = "u8";
+        public const string SByte = "s8";
+        public const string Byte = "u8";
         public const string Ushort = "u16";
         public const string Short = "s16";
         public const string Enum = "e";
