@@ -189,16 +189,16 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 		{
 			Utility.CheckTypeThrow(gateway, typeof(IEnOceanBacNetGateway), nameof(gateway));
 
-			EnOceanBacNetGatewayData th = Data;
-			EnOceanBacNetGatewayData oth = ((IEnOceanBacNetGateway)gateway).Data;
+			EnOceanBacNetGatewayData data = Data;
+			EnOceanBacNetGatewayData otherData = ((IEnOceanBacNetGateway)gateway).Data;
 
-			th.GatewaySettings.GetConfigFrom(oth.GatewaySettings);
+			data.GatewaySettings.GetConfigFrom(otherData.GatewaySettings);
 
-			var j = oth.RxChannels.GetEnumerator();
-			foreach (var i in th.RxChannels)
+			var otherChannels = otherData.RxChannels.GetEnumerator();
+			foreach (var channel in data.RxChannels)
 			{
-				j.MoveNext();
-				i.GetConfigFrom(j.Current);
+				otherChannels.MoveNext();
+				channel.GetConfigFrom(otherChannels.Current);
 			}
 
 			OnDataRefreshed(DataRefreshedEventArgs.Config);
@@ -269,13 +269,13 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 		{
 			Utility.CheckTypeThrow(gateway, typeof(IEnOceanBacNetGateway), nameof(gateway));
 
-			EnOceanBacNetGatewayData th = Data;
-			EnOceanBacNetGatewayData oth = ((IEnOceanBacNetGateway) gateway).Data;
+			EnOceanBacNetGatewayData data = Data;
+			EnOceanBacNetGatewayData otherData = ((IEnOceanBacNetGateway) gateway).Data;
 
-			var diffRxChannels = Utility.GetDifferentConfig(oth.RxChannels, th.RxChannels);
+			var diffRxChannels = Utility.GetDifferentConfig(otherData.RxChannels, data.RxChannels);
 
 			if (cancellationToken.IsCancellationRequested) return;
-			writer.Write(oth.GatewaySettings); // throws AlarmException
+			writer.Write(otherData.GatewaySettings); // throws AlarmException
 
 			if (cancellationToken.IsCancellationRequested) return;
 			writer.Write(diffRxChannels, cancellationToken); // throws AlarmException

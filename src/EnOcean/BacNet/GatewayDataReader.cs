@@ -120,12 +120,12 @@ namespace Nortaza.Gateway.EnOcean.BacNet
                     Refresh(data.NewDevice);
                 }
 
-                for (var chNN = lastRxChannel; chNN <= Consts.RxChannelMax; chNN++)
+                for (var chNum = lastRxChannel; chNum <= Consts.RxChannelMax; chNum++)
                 {
                     if (cancellationToken.IsCancellationRequested)
                         return;
 
-                    Refresh(data.RxChannels[chNN - Consts.ChannelOffset], out var eventByte);
+                    Refresh(data.RxChannels[chNum - Consts.ChannelOffset], out var eventByte);
                     IncLastRxCh();
 
                     var chainLength = 0;
@@ -139,8 +139,8 @@ namespace Nortaza.Gateway.EnOcean.BacNet
                         }
                         else if (eventByte >= Consts.ChannelOffset && eventByte <= Consts.RxChannelMax)
                         {
-                            var chNN_ = eventByte - Consts.ChannelOffset;
-                            Refresh(data.RxChannels[chNN_], out eventByte);
+                            var chIndex = eventByte - Consts.ChannelOffset;
+                            Refresh(data.RxChannels[chIndex], out eventByte);
 
                         }
                         else

@@ -72,22 +72,22 @@ namespace Nortaza.Gateway.EnOcean.BacNet
                 request[6] = (byte)data.Repeater;
                 request[7] = (byte)data.MstpAddress;
 
-                uint tmp = data.OffsetId;
-                request[11] = (byte)(tmp & 0xFF);
-                tmp >>= 8;
-                request[10] = (byte)(tmp & 0xFF);
-                tmp >>= 8;
-                request[9] = (byte)(tmp & 0xFF);
-                tmp >>= 8;
-                request[8] = (byte)(tmp & 0xFF);
+                uint offsetId = data.OffsetId;
+                request[11] = (byte)(offsetId & 0xFF);
+                offsetId >>= 8;
+                request[10] = (byte)(offsetId & 0xFF);
+                offsetId >>= 8;
+                request[9] = (byte)(offsetId & 0xFF);
+                offsetId >>= 8;
+                request[8] = (byte)(offsetId & 0xFF);
 
                 request[12] = (byte)data.MaxMaster;
                 request[13] = (byte)data.MaxInfoFrames;
 
-                var tmp16 = data.Timeout;
-                request[15] = (byte)(tmp16 & 0xff);
-                tmp16 >>= 8;
-                request[14] = (byte)(tmp16 & 0xff);
+                var timeout = data.Timeout;
+                request[15] = (byte)(timeout & 0xff);
+                timeout >>= 8;
+                request[14] = (byte)(timeout & 0xff);
 
                 request[16] = (byte)data.NumOfRetries;
                 
@@ -115,10 +115,10 @@ namespace Nortaza.Gateway.EnOcean.BacNet
                 request[9] = eep.Type;
 
 
-                ushort tmp16 = (ushort)data.Manufacturer;
-                request[11] = (byte)(tmp16 & 0xFF);
-                tmp16 >>= 8;
-                request[10] = (byte)(tmp16 & 0xFF);
+                ushort manufacturer = (ushort)data.Manufacturer;
+                request[11] = (byte)(manufacturer & 0xFF);
+                manufacturer >>= 8;
+                request[10] = (byte)(manufacturer & 0xFF);
 
                 device.WriteRead(request);    // comunication
 

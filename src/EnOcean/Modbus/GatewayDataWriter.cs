@@ -34,27 +34,27 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         private readonly Dictionary<Type, OneChannelWriter> _oneChannelWriters = new Dictionary<Type, OneChannelWriter>
         {
             {
-                typeof (RxChannelID), (m, data) =>
+                typeof (RxChannelID), (modbusMaster, data) =>
                 {
-                    m.WriteRxChannelID(data.ChannelNumber, data.ToRegisters());
+                    modbusMaster.WriteRxChannelID(data.ChannelNumber, data.ToRegisters());
                 }
             },
             {
-                typeof (TxChannelID), (n, data) =>
+                typeof (TxChannelID), (modbusMaster, data) =>
                 {
-                    n.WriteTxChannelID(data.ChannelNumber, data.ToRegisters());
+                    modbusMaster.WriteTxChannelID(data.ChannelNumber, data.ToRegisters());
                 }
             },
             {
-                typeof (RxChannelLabel), (r, data) =>
+                typeof (RxChannelLabel), (modbusMaster, data) =>
                 {
-                    r.WriteRxChannelLabelFast(data.ChannelNumber, data.ToRegisters().Skip(2).ToArray());
+                    modbusMaster.WriteRxChannelLabelFast(data.ChannelNumber, data.ToRegisters().Skip(2).ToArray());
                 }
             },
             {
-                typeof (TxChannelLabel), (s, data) =>
+                typeof (TxChannelLabel), (modbusMaster, data) =>
                 {
-                    s.WriteTxChannelLabelFast(data.ChannelNumber, data.ToRegisters().Skip(2).ToArray());
+                    modbusMaster.WriteTxChannelLabelFast(data.ChannelNumber, data.ToRegisters().Skip(2).ToArray());
                 }
             }
         };

@@ -57,12 +57,12 @@ namespace Nortaza.Gateway.EnOcean.Modbus
 
         public override bool Equals(GatewayData other)
         {
-            var bothRegs = this.ToRegisters();
-            bothRegs[0] = 0;
+            var thisRegs = this.ToRegisters();
+            thisRegs[0] = 0;
             var regs = other.ToRegisters();
             regs[0] = 0;
 
-            return bothRegs.SequenceEqual(regs);
+            return thisRegs.SequenceEqual(regs);
         }
 
         public bool IsEmpty

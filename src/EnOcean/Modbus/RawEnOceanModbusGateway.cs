@@ -258,10 +258,10 @@ namespace Nortaza.Gateway.EnOcean.Modbus
             Utility.CheckTypeThrow(gateway, typeof(IRawEnOceanModbusGateway), "gateway");
             var target = (IRawEnOceanModbusGateway)gateway;
 
-            var diffList1 = Utility.GetDifferent(target.RxChannelListID, RxChannelListID);
-            var diffList2 = Utility.GetDifferent(target.TxChannelListID, TxChannelListID);
-            var diffList3 = Utility.GetDifferent(target.RxChannelListLabel, RxChannelListLabel);
-            var diffList4 = Utility.GetDifferent(target.TxChannelListLabel, TxChannelListLabel);
+            var changedRxIDs = Utility.GetDifferent(target.RxChannelListID, RxChannelListID);
+            var changedTxIDs = Utility.GetDifferent(target.TxChannelListID, TxChannelListID);
+            var changedRxLabels = Utility.GetDifferent(target.RxChannelListLabel, RxChannelListLabel);
+            var changedTxLabels = Utility.GetDifferent(target.TxChannelListLabel, TxChannelListLabel);
 
             GetConfigFrom(gateway);
 
@@ -269,19 +269,19 @@ namespace Nortaza.Gateway.EnOcean.Modbus
 
             if (cancellationToken.IsCancellationRequested)
                 return;
-            gwWriter.WriteDataAllChannels(diffList1, cancellationToken, true);
+            gwWriter.WriteDataAllChannels(changedRxIDs, cancellationToken, true);
 
             if (cancellationToken.IsCancellationRequested)
                 return;
-            gwWriter.WriteDataAllChannels(diffList2, cancellationToken, true);
+            gwWriter.WriteDataAllChannels(changedTxIDs, cancellationToken, true);
 
             if (cancellationToken.IsCancellationRequested)
                 return;
-            gwWriter.WriteDataAllChannels(diffList3, cancellationToken, true);
+            gwWriter.WriteDataAllChannels(changedRxLabels, cancellationToken, true);
 
             if (cancellationToken.IsCancellationRequested)
                 return;
-            gwWriter.WriteDataAllChannels(diffList4, cancellationToken, true);
+            gwWriter.WriteDataAllChannels(changedTxLabels, cancellationToken, true);
         }
 
         private void InitData()

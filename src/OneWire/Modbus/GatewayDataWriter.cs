@@ -13,9 +13,9 @@ namespace Nortaza.Gateway.OneWire.Modbus
         public delegate void OneChannelWriter(IModbusMaster modbusMaster, ChannelData data);
         readonly Dictionary<Type, OneChannelWriter> _oneChannelWriters = new Dictionary<Type, OneChannelWriter>
         {
-            {typeof(ChannelValues), (m, data) => m.WriteChannelValues(data.ChannelNumber, data.ToRegisters())},
-            {typeof(ErrorCounter), (n, data) => n.WriteChannelErrorCounter(data.ChannelNumber, data.ToRegisters())},
-            {typeof(ChannelLabel), (r, data) => r.WriteChannelLabelFast(data.ChannelNumber, data.ToRegisters().Skip(2).ToArray())},
+            {typeof(ChannelValues), (modbusMaster, data) => modbusMaster.WriteChannelValues(data.ChannelNumber, data.ToRegisters())},
+            {typeof(ErrorCounter), (modbusMaster, data) => modbusMaster.WriteChannelErrorCounter(data.ChannelNumber, data.ToRegisters())},
+            {typeof(ChannelLabel), (modbusMaster, data) => modbusMaster.WriteChannelLabelFast(data.ChannelNumber, data.ToRegisters().Skip(2).ToArray())},
         };
         public Dictionary<Type, OneChannelWriter> OneChannelWriters => _oneChannelWriters;
 
@@ -38,7 +38,7 @@ namespace Nortaza.Gateway.OneWire.Modbus
 
         public GatewayDataWriter(IModbusMaster modbusMaster)
         {
-            if (modbusMaster is RetryModbusMaster retrMM) modbusMaster = retrMM.WrappedModbusMaster;
+            if (modbusMaster is RetryModbusMaster retryModbusMaster) modbusMaster = retryModbusMaster.WrappedModbusMaster;
             this.modbusMaster = modbusMaster;
             canSleep = !(modbusMaster is NullModbusMaster);
         }

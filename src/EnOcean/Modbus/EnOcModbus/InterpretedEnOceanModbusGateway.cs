@@ -274,11 +274,11 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 
 			this._modbusMaster.Send06(0x03f2, command);
 			System.Threading.Thread.Sleep(100);
-			ushort s = this._modbusMaster.Send03(0x03f3, 1)[0];
+			ushort result = this._modbusMaster.Send03(0x03f3, 1)[0];
 
 			this._rawEnOceanModbusGateway.DataReader.UpdateDataOneChannel(this._rawEnOceanModbusGateway.RxChannelListID[index]);
 			this.OnDataRefreshed(this, new DataRefreshedEventArgs(DataRefreshedType.ConfigData));
-			return ConvUtils.NumToEnum<CommandResult>(s);
+			return ConvUtils.NumToEnum<CommandResult>(result);
 		}
 
 		public CommandResult SaveNew(byte index, Eep eep)
@@ -292,12 +292,12 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 
 			this._modbusMaster.Send06(0x03f2, command);
 			System.Threading.Thread.Sleep(100);
-			ushort s = this._modbusMaster.Send03(0x03f3, 1)[0];
+			ushort result = this._modbusMaster.Send03(0x03f3, 1)[0];
 
 			this._rawEnOceanModbusGateway.DataReader.UpdateDataOneChannel(this._rawEnOceanModbusGateway.RxChannelListID[index]);
 			((IList<RxChannel>)this.RxChannels).ElementAt(index).Eep = eep;
 			this.OnDataRefreshed(this, new DataRefreshedEventArgs(DataRefreshedType.ConfigData));
-			return ConvUtils.NumToEnum<CommandResult>(s);
+			return ConvUtils.NumToEnum<CommandResult>(result);
 		}
 
 		public CommandResult Remove(byte index)
@@ -311,11 +311,11 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 
 			this._modbusMaster.Send06(0x03f2, command);
 			System.Threading.Thread.Sleep(100);
-			ushort s = this._modbusMaster.Send03(0x03f3, 1)[0];
+			ushort result = this._modbusMaster.Send03(0x03f3, 1)[0];
 
 			this._rawEnOceanModbusGateway.DataReader.UpdateDataOneChannel(this._rawEnOceanModbusGateway.RxChannelListID[index]);
 			this.OnDataRefreshed(this, new DataRefreshedEventArgs(DataRefreshedType.ConfigData));
-			return ConvUtils.NumToEnum<CommandResult>(s);
+			return ConvUtils.NumToEnum<CommandResult>(result);
 		}
 
 		public void SaveRxChannel(RxChannel channel)
@@ -444,7 +444,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 			e.ReadAgain = false;
 			var qRx = this._rawEnOceanModbusGateway.RxTelegramQueue;
 			if (qRx.Channel != 0xff) {
-				var tS = new TelegramLogItem
+				var logItem = new TelegramLogItem
 				{
 					LogIndex = GetLogIndex(qRx.QLogIndex),
 					Channel = qRx.Channel,
@@ -471,11 +471,11 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 					QIsFull = qRx.QIsFull,
 					QLogIndex = qRx.QLogIndex,
 				};
-				this.WriteToLog(tS);
+				this.WriteToLog(logItem);
 			}
 			var qTx = this._rawEnOceanModbusGateway.TxTelegramQueue;
 			if (qTx.Channel != 0xff) {
-				var tS = new TelegramLogItem
+				var logItem = new TelegramLogItem
 				{
 					LogIndex = GetLogIndex(qTx.QLogIndex),
 					Channel = qTx.Channel,
@@ -502,7 +502,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 					QIsFull = qTx.QIsFull,
 					QLogIndex = qTx.QLogIndex,
 				};
-				this.WriteToLog(tS);
+				this.WriteToLog(logItem);
 			}
 			if (qRx.QCount > 1 || qTx.QCount > 1) {
 				e.ReadAgain = true;
@@ -785,7 +785,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 		}
 
 		#endregion /Misc methods
-		#region Hepers
+		#region Helpers
 
 		private void UpdateConfig()
 		{
@@ -830,7 +830,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 			}
 		}
 
-		#endregion /Hepers
+		#endregion /Helpers
 	}
 
 	#endregion /Port

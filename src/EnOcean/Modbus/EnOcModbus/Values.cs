@@ -162,13 +162,13 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 
         private Values<Value> CreateValues()
         {
-            var fl = new List<Value>();
+            var valueList = new List<Value>();
             for (int i = 0; i < this.length; i++)
             {
-                fl.Add(new Value());
+                valueList.Add(new Value());
             }
 
-            return new Values<Value>(fl);
+            return new Values<Value>(valueList);
         }
     }
 }

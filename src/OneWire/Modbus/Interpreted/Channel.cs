@@ -163,9 +163,9 @@ namespace Nortaza.Gateway.OneWire.Modbus.Interpreted
 
 		public void SaveConfigFrom(Channel source)
 		{
-			var gdw = new GatewayDataWriter(_rawGateway.ModbusMaster);
-			gdw.WriteDataOneChannel(source.chId, ChannelNumber, true);
-			gdw.WriteDataOneChannel(source.chLab, ChannelNumber, true);
+			var writer = new GatewayDataWriter(_rawGateway.ModbusMaster);
+			writer.WriteDataOneChannel(source.chId, ChannelNumber, true);
+			writer.WriteDataOneChannel(source.chLab, ChannelNumber, true);
 			GetConfigFrom(source);
 		}
 

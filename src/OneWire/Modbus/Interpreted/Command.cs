@@ -65,8 +65,8 @@ namespace Nortaza.Gateway.OneWire.Modbus.Interpreted
 			{
 				return true;
 			}
-			var chr = obj as Command;
-			return (chr != null) && (Value == chr.Value);
+			var other = obj as Command;
+			return (other != null) && (Value == other.Value);
 		}
 
 		public override int GetHashCode()
