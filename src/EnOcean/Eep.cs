@@ -90,8 +90,7 @@ namespace Nortaza.Gateway.EnOcean
 
 		public override string ToString()
 		{
-			string ret = string.Format("{0,0:X2}-{1,0:X2}-{2,0:X2}", this.Rorg, this.Func, this.Type);
-			return ret;
+			return string.Format("{0,0:X2}-{1,0:X2}-{2,0:X2}", this.Rorg, this.Func, this.Type);
 		}
 
 		private void FromRegisters(ushort[] regs)

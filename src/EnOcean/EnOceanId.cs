@@ -22,15 +22,13 @@ namespace Nortaza.Gateway.EnOcean
         {
             Utility.CheckLengthThrow(regs, 4, nameof(regs));
 
-			var enOceanId = new EnOceanID()
+			return new EnOceanID()
             {
                 ID0 = (byte)regs[0],
                 ID1 = (byte)regs[1],
                 ID2 = (byte)regs[2],
                 ID3 = (byte)regs[3],
             };
-
-            return enOceanId;
         }
 
         public static bool IsEmpty(EnOceanID enOceanID)
@@ -118,18 +116,17 @@ namespace Nortaza.Gateway.EnOcean
 
         public override string ToString()
         {
-            string ret = string.Format("{0,0:X2}-{1,0:X2}-{2,0:X2}-{3,0:X2}", this.ID3, this.ID2, this.ID1, this.ID0);
-            return ret;
+            return string.Format("{0,0:X2}-{1,0:X2}-{2,0:X2}-{3,0:X2}", this.ID3, this.ID2, this.ID1, this.ID0);
         }
 
 		private void FromRegisters(ushort[] regs)
 		{
             Utility.CheckLengthThrow(regs, 4, nameof(regs));
 
-			this.ID0 = (byte)regs[0]; ;
-			this.ID1 = (byte)regs[1]; ;
-			this.ID2 = (byte)regs[2]; ;
-			this.ID3 = (byte)regs[3]; ;
+			this.ID0 = (byte)regs[0];
+			this.ID1 = (byte)regs[1];
+			this.ID2 = (byte)regs[2];
+			this.ID3 = (byte)regs[3];
 		}
 
 		public ushort[] ToRegisters()

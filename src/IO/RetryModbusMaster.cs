@@ -58,7 +58,6 @@ namespace Nortaza.Gateway.IO
 
         public void Execute(Action action)
         {
-            int sleep4Failed = sleepTime;
             int retries = 0;
             int msSleep = 0;
 
@@ -75,7 +74,7 @@ namespace Nortaza.Gateway.IO
                     if (retries > retriesMax)
                         throw;
 
-                    msSleep += (sleep4Failed * retries);
+                    msSleep += (sleepTime * retries);
                     Thread.Sleep(msSleep);
                 }
             }

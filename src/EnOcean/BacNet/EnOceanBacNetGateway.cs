@@ -13,14 +13,14 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 	public class GatewayID {
 		[XmlElement(ElementName = "swVersion")]
 		public string SWVersionSer {
-			get { return Nortaza.Gateway.EnOcean.Modbus.EnOcModbus.ConvUtils.VersionToStr(SWVersion); }
-			set { SWVersion = Nortaza.Gateway.EnOcean.Modbus.EnOcModbus.ConvUtils.VersionFromStr(value); }
+			get { return ConvUtils.VersionToStr(SWVersion); }
+			set { SWVersion = ConvUtils.VersionFromStr(value); }
 		}
 
 		[XmlElement(ElementName = "hwVersion")]
 		public string HWVersionSer {
-			get { return Nortaza.Gateway.EnOcean.Modbus.EnOcModbus.ConvUtils.VersionToStr(HWVersion); }
-			set { HWVersion = Nortaza.Gateway.EnOcean.Modbus.EnOcModbus.ConvUtils.VersionFromStr(value); }
+			get { return ConvUtils.VersionToStr(HWVersion); }
+			set { HWVersion = ConvUtils.VersionFromStr(value); }
 		}
 
 		[XmlIgnore]
@@ -160,7 +160,7 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 
 		public EnOceanBacNetGatewayData Data { get; } = new EnOceanBacNetGatewayData();
 
-		public EnOceanBacNetGateway(Nortaza.Gateway.IO.IDevice device) : base()
+		public EnOceanBacNetGateway(IDevice device) : base()
 		{
 			this.device = device;
 			this.reader = GatewayDataReader.GetHidReader(device);
@@ -168,7 +168,7 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 			this.writer = GatewayDataWriter.GetHidWriter(device);
 		}
 
-		public EnOceanBacNetGateway(Nortaza.Gateway.IO.IDevice device, EnOceanBacNetGatewayData configData) : this(device)
+		public EnOceanBacNetGateway(IDevice device, EnOceanBacNetGatewayData configData) : this(device)
 		{
 			this.Data = configData;
 		}
@@ -212,10 +212,8 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 
 		public void SaveGatewaySettings(GatewaySettings gatewaySettings)
 		{
-			var th = Data.GatewaySettings;
-
 			writer.Write(gatewaySettings); // throws AlarmException
-			th.GetConfigFrom(gatewaySettings);
+			Data.GatewaySettings.GetConfigFrom(gatewaySettings);
 
 			OnDataRefreshed(DataRefreshedEventArgs.Config);
 		}
@@ -251,7 +249,7 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 			reader.Refresh(Data.GatewaySettings); // -"-
 
 			if (cancellationToken.IsCancellationRequested) return;
-			reader.Refresh((IEnumerable<RxChannel>)Data.RxChannels, CancellationToken.None); // -"-
+			reader.Refresh(Data.RxChannels, CancellationToken.None); // -"-
 
 			OnDataRefreshed(DataRefreshedEventArgs.Config);
 		}
@@ -262,7 +260,7 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 			writer.Write(Data.GatewaySettings); // throws AlarmException
 
 			if (cancellationToken.IsCancellationRequested) return;
-			writer.Write((IEnumerable<RxChannel>)Data.RxChannels, cancellationToken); // throws AlarmException
+			writer.Write(Data.RxChannels, cancellationToken); // throws AlarmException
 		}
 
 		protected override void SaveConfigImplementationFast(IGateway gateway, CancellationToken cancellationToken)

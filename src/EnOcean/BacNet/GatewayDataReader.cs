@@ -227,9 +227,9 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 
                 byte[] reply = device.WriteRead(request);    // comunication
 
-                data.BaudRate = EnOcC.NumToEnum<BaudRate>((ushort)reply[1]);
-                data.COVMode = EnOcC.NumToEnum<COV>((ushort)reply[5]);
-                data.Repeater = EnOcC.NumToEnum<Repeater>((ushort)reply[6]);
+                data.BaudRate = EnOcC.NumToEnum<BaudRate>(reply[1]);
+                data.COVMode = EnOcC.NumToEnum<COV>(reply[5]);
+                data.Repeater = EnOcC.NumToEnum<Repeater>(reply[6]);
                 data.MstpAddress = reply[7];
                 data.OffsetId = (uint)reply[8] << 24 | (uint)reply[9] << 16 | (uint)reply[10] << 8 | (uint)reply[11];
                 data.MaxMaster = reply[12];
@@ -259,8 +259,6 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 
             string ReadString(int index)
             {
-                string result = string.Empty;
-
                 byte[] request = new byte[4];
                 request[0] = 8;
                 request[1] = (byte)((index & 0xff00) >> 8);
@@ -270,7 +268,7 @@ namespace Nortaza.Gateway.EnOcean.BacNet
                 byte[] reply = device.WriteRead(request);    // comunication
 
                 var len = reply[3];
-                return result + Encoding.UTF8.GetString(reply, 4, len);
+                return Encoding.UTF8.GetString(reply, 4, len);
             }
 
             private void Refresh(RxChannel data, byte[] ans)
@@ -308,7 +306,7 @@ namespace Nortaza.Gateway.EnOcean.BacNet
                 data.Elapsed = ans[27] << 8 | ans[28];
 
                 var strLen = ans[29];
-                data.Name = ReadString(data.ChannelNumber, (byte)strLen);
+                data.Name = ReadString(data.ChannelNumber, strLen);
 
                 EvalReceived();
             }

@@ -286,20 +286,19 @@ namespace Nortaza.Gateway.EnOcean.Modbus
 
         private void InitData()
         {
-            var target = this;
-            var builder = new GatewayDataBuilder(target.ModbusMaster);
+            var builder = new GatewayDataBuilder(ModbusMaster);
 
-            target.RxChannelListValues = builder.CreateDataAllChannels<RxChannelValues>();
-            target.RxChannelListID = builder.CreateDataAllChannels<RxChannelID>();
-            target.RxTelegramQueue = builder.CreateGatewayData<RxTelegramQueue>();
-            target.RxChannelsIterator = builder.CreateGatewayData<RxChannelsIterator>();
-            target.TxTelegramQueue = builder.CreateGatewayData<TxTelegramQueue>();
-            target.ServiceRegisters = builder.CreateGatewayData<ServiceRegisters>();
-            target.RxChannelListRawData = builder.CreateDataAllChannels<RxChannelRawData>();
-            target.RxChannelListPressac = builder.CreateDataAllChannels<RxChannelPressac>();
-            target.TxChannelListID = builder.CreateDataAllChannels<TxChannelID>();
-            target.RxChannelListLabel = builder.CreateDataAllChannels<RxChannelLabel>();
-            target.TxChannelListLabel = builder.CreateDataAllChannels<TxChannelLabel>();
+            RxChannelListValues = builder.CreateDataAllChannels<RxChannelValues>();
+            RxChannelListID = builder.CreateDataAllChannels<RxChannelID>();
+            RxTelegramQueue = builder.CreateGatewayData<RxTelegramQueue>();
+            RxChannelsIterator = builder.CreateGatewayData<RxChannelsIterator>();
+            TxTelegramQueue = builder.CreateGatewayData<TxTelegramQueue>();
+            ServiceRegisters = builder.CreateGatewayData<ServiceRegisters>();
+            RxChannelListRawData = builder.CreateDataAllChannels<RxChannelRawData>();
+            RxChannelListPressac = builder.CreateDataAllChannels<RxChannelPressac>();
+            TxChannelListID = builder.CreateDataAllChannels<TxChannelID>();
+            RxChannelListLabel = builder.CreateDataAllChannels<RxChannelLabel>();
+            TxChannelListLabel = builder.CreateDataAllChannels<TxChannelLabel>();
 
             foreach (var ch in RxChannelListRawData)
             {

@@ -15,7 +15,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
         public ushort Reserved9 { get; private set; }
 
         public RxChannelPressac(int channelNumber)
-            : base(Nortaza.Gateway.IO.NullModbusMaster.Instance(), channelNumber)
+            : base(NullModbusMaster.Instance(), channelNumber)
         {
             StartAddress = (ushort)(GatewayMap.RxPressacDataStart + GatewayMap.RxPressacChannelLength * ChannelNumber);
             NumberOfRegs = GatewayMap.RxPressacChannelLength;

@@ -47,8 +47,7 @@ namespace Nortaza.Gateway.OneWire.Modbus
         public TData CreateGatewayData<TData>()
             where TData : GatewayData
         {
-            var data = ((TData)GatewayDataConstructors[typeof(TData)](modbusMaster));
-            return data;
+            return (TData)GatewayDataConstructors[typeof(TData)](modbusMaster);
         }
 
         public TData CreateChannelData<TData>(int channelNumber = 0)
@@ -59,8 +58,7 @@ namespace Nortaza.Gateway.OneWire.Modbus
             {
                 throw new ArgumentException($"Channel must be a number between 0 and {chCount}.", nameof(channelNumber));
             }
-            var data = (TData)ChannelDataConstructors[typeof(TData)](modbusMaster, channelNumber);
-            return data;
+            return (TData)ChannelDataConstructors[typeof(TData)](modbusMaster, channelNumber);
         }
 
         public List<TData> CreateDataAllChannels<TData>()

@@ -85,13 +85,12 @@ namespace Nortaza.Gateway.OneWire.Modbus
 
         private void InitData()
         {
-            var rgw = this;
-            var builder = new GatewayDataBuilder(rgw.ModbusMaster);
-            rgw.ListChannelValues = builder.CreateDataAllChannels<ChannelValues>();
-            rgw.ServiceRegisters = builder.CreateGatewayData<ServiceRegisters>();
-            rgw.ListFoundRomCode = builder.CreateDataAllChannels<FoundRomCodeData>();
-            rgw.ListErrorCounter = builder.CreateDataAllChannels<ErrorCounter>();
-            rgw.ListChannelLabel = builder.CreateDataAllChannels<ChannelLabel>();
+            var builder = new GatewayDataBuilder(ModbusMaster);
+            ListChannelValues = builder.CreateDataAllChannels<ChannelValues>();
+            ServiceRegisters = builder.CreateGatewayData<ServiceRegisters>();
+            ListFoundRomCode = builder.CreateDataAllChannels<FoundRomCodeData>();
+            ListErrorCounter = builder.CreateDataAllChannels<ErrorCounter>();
+            ListChannelLabel = builder.CreateDataAllChannels<ChannelLabel>();
         }
     }
 }

@@ -168,11 +168,10 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 			{
 				_rawGateway = value;
 
-				IRawEnOceanModbusGateway rg = value;
-				chVal = rg.RxChannelListValues[ChannelNumber];
-				chId = rg.RxChannelListID[ChannelNumber];
-				chRaw = rg.RxChannelListRawData[ChannelNumber];
-				chLab = rg.RxChannelListLabel[ChannelNumber];
+				chVal = value.RxChannelListValues[ChannelNumber];
+				chId = value.RxChannelListID[ChannelNumber];
+				chRaw = value.RxChannelListRawData[ChannelNumber];
+				chLab = value.RxChannelListLabel[ChannelNumber];
 			}
 		}
 
@@ -481,10 +480,9 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 			set
 			{
 				_rawGateway = value;
-				IRawEnOceanModbusGateway rg = value;
-				chId = rg.TxChannelListID[ChannelNumber];
-				chLab = rg.TxChannelListLabel[ChannelNumber];
-				(rg as RawEnOceanModbusGateway).LogRead += OnLogRead;
+				chId = value.TxChannelListID[ChannelNumber];
+				chLab = value.TxChannelListLabel[ChannelNumber];
+				(value as RawEnOceanModbusGateway).LogRead += OnLogRead;
 			}
 		}
 

@@ -76,11 +76,10 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 
         private static Format ReadFormatRx(string eep)
         {
-            string sEep = eep;
-            if (!loadedFormatsRx.TryGetValue(sEep, out var format))
+            if (!loadedFormatsRx.TryGetValue(eep, out var format))
             {
                 XElement xelm = (from e in xmlRxValues.Root.Elements()
-                                 where e.Attribute("eep").Value == sEep
+                                 where e.Attribute("eep").Value == eep
                                  select e).First();
 
                 format = new Format()
@@ -104,11 +103,10 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 
         private static Format ReadFormatTx(string eep)
         {
-            string sEep = eep;
-            if (!loadedFormatsTx.TryGetValue(sEep, out var format))
+            if (!loadedFormatsTx.TryGetValue(eep, out var format))
             {
                 XElement xelm = (from e in xmlTxValues.Root.Elements()
-                                 where e.Attribute("eep").Value == sEep
+                                 where e.Attribute("eep").Value == eep
                                  select e).First();
 
                 format = new Format()

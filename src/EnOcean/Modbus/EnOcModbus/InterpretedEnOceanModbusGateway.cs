@@ -45,12 +45,11 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 			this._rawEnOceanModbusGateway.DataRefreshed += this.OnDataRefreshed;
 			this._rawEnOceanModbusGateway.LogRead += this.OnLogRead;
 			this.rd = this._rawEnOceanModbusGateway.ServiceRegisters;
-			var raw = this._rawEnOceanModbusGateway;
-			this.Transceiver = new Transceiver(raw);
+			this.Transceiver = new Transceiver(this._rawEnOceanModbusGateway);
 			this._rS485 = new Port(this.rd, PortType.Rs485);
 			this._rS232 = new Port(this.rd, PortType.Rs232);
 			this.USB = Port.UsbInstance(this.rd);
-			this.NewDevice = new NewDevice(raw);
+			this.NewDevice = new NewDevice(this._rawEnOceanModbusGateway);
 		}
 
 		// Creates a new instance for the entire gateway data structure.
@@ -295,7 +294,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 			ushort result = this._modbusMaster.Send03(0x03f3, 1)[0];
 
 			this._rawEnOceanModbusGateway.DataReader.UpdateDataOneChannel(this._rawEnOceanModbusGateway.RxChannelListID[index]);
-			((IList<RxChannel>)this.RxChannels).ElementAt(index).Eep = eep;
+			this.RxChannels[index].Eep = eep;
 			this.OnDataRefreshed(this, new DataRefreshedEventArgs(DataRefreshedType.ConfigData));
 			return ConvUtils.NumToEnum<CommandResult>(result);
 		}
@@ -655,8 +654,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 
 		internal void OnDataRefreshed(object sender, DataRefreshedEventArgs e)
 		{
-			var t = e.EventType;
-			if (t == DataRefreshedType.VolatileData) {
+			if (e.EventType == DataRefreshedType.VolatileData) {
 				this.SenderID = new EnOceanID(this.rd.NewDevice.ID);
 				this.Rorg = this.rd.NewDevice.Eep[0];
 				this.Func = this.rd.NewDevice.Eep[1];

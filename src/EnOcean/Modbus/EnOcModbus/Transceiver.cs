@@ -53,8 +53,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 
         internal void OnDataRefreshed(object sender, DataRefreshedEventArgs e)
         {
-            var eType = e.EventType;
-            if (eType != DataRefreshedType.ConfigData)
+            if (e.EventType != DataRefreshedType.ConfigData)
             {
                 return;
             }

@@ -133,7 +133,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
         /// <returns>Values.</returns>
         public Values<Value> CreateValues(Eep eep, ushort[] regs)
         {
-            Utility.CheckLengthThrow(regs, this.length, $"{nameof(regs)}");
+            Utility.CheckLengthThrow(regs, this.length, nameof(regs));
 
             // Is the old Values object suitable for new values.
             Values<Value> ret = this.lastValues;

@@ -113,10 +113,9 @@ namespace Nortaza.Gateway.OneWire.Modbus.Interpreted
 			set
 			{
 				_rawGateway = value;
-				IRawOneWireModbusGateway owg = value;
-				chId = owg.ListChannelValues[ChannelNumber];
-				chErrCounter = owg.ListErrorCounter[ChannelNumber];
-				chLab = owg.ListChannelLabel[ChannelNumber];
+				chId = value.ListChannelValues[ChannelNumber];
+				chErrCounter = value.ListErrorCounter[ChannelNumber];
+				chLab = value.ListChannelLabel[ChannelNumber];
 			}
 		}
 
