@@ -8,7 +8,7 @@ namespace Nortaza.Gateway.OneWire.Modbus
 {
     public class ChannelValues : ChannelData
     {
-        private ushort[] _romCode = Nortaza.Gateway.OneWire.Modbus.Interpreted.RomCode.Max.ToRegisters();
+        private ushort[] _romCode = Interpreted.RomCode.Max.ToRegisters();
 
         public ChannelValues(IModbusMaster modbusMaster, int channelNumber) :
             base(modbusMaster, channelNumber, GatewayMap.ValuesStart, GatewayMap.ValuesChannelLength)

@@ -109,8 +109,7 @@ namespace Nortaza.Gateway.OneWire.Modbus
         private static ushort[] ReadOneChannelFromBlock(IModbusMaster modbusMaster, int channel, ushort blockStart, ushort channelLength)
         {
             ushort startAddress = (ushort)(blockStart + channel * channelLength);
-            ushort numberOfRegsToRead = channelLength;
-            return modbusMaster.Send03(startAddress, numberOfRegsToRead);
+            return modbusMaster.Send03(startAddress, channelLength);
         }
 
         private static void WriteOneChannelToBlock(IModbusMaster modbusMaster, int channel, ushort blockStart, ushort channelLength, ushort[] data)
@@ -122,8 +121,7 @@ namespace Nortaza.Gateway.OneWire.Modbus
         private static ushort[] ReadOneChannelFromBlock(IModbusMaster modbusMaster, int channel, ushort blockStart, ushort channelLength, ushort numOfRegs)
         {
             ushort startAddress = (ushort)(blockStart + channel * channelLength);
-            ushort numberOfRegsToRead = numOfRegs;
-            return modbusMaster.Send03(startAddress, numberOfRegsToRead);
+            return modbusMaster.Send03(startAddress, numOfRegs);
         }
 
         private static void ThrowIfChannelOutOfRange(int channel, int maxChannelNumber)

@@ -272,7 +272,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 			ushort command = (ushort)(0x0900 + index);
 
 			this._modbusMaster.Send06(0x03f2, command);
-			System.Threading.Thread.Sleep(100);
+			Thread.Sleep(100);
 			ushort result = this._modbusMaster.Send03(0x03f3, 1)[0];
 
 			this._rawEnOceanModbusGateway.DataReader.UpdateDataOneChannel(this._rawEnOceanModbusGateway.RxChannelListID[index]);
@@ -290,7 +290,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 			ushort command = (ushort)(0x0900 + index);
 
 			this._modbusMaster.Send06(0x03f2, command);
-			System.Threading.Thread.Sleep(100);
+			Thread.Sleep(100);
 			ushort result = this._modbusMaster.Send03(0x03f3, 1)[0];
 
 			this._rawEnOceanModbusGateway.DataReader.UpdateDataOneChannel(this._rawEnOceanModbusGateway.RxChannelListID[index]);
@@ -309,7 +309,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 			ushort command = (ushort)(0x0f00 + index);
 
 			this._modbusMaster.Send06(0x03f2, command);
-			System.Threading.Thread.Sleep(100);
+			Thread.Sleep(100);
 			ushort result = this._modbusMaster.Send03(0x03f3, 1)[0];
 
 			this._rawEnOceanModbusGateway.DataReader.UpdateDataOneChannel(this._rawEnOceanModbusGateway.RxChannelListID[index]);
