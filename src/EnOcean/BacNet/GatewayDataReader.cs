@@ -198,7 +198,7 @@ namespace Nortaza.Gateway.EnOcean.BacNet
                 var func = reply[6];
                 var type = reply[7];
 
-                var devFound = (func != 15 || type != 15 || (ushort)(reply[8] << 8 | reply[9]) != 9999);
+                var devFound = (func != 15 || type != 15 || (ushort)(reply[8] << 8 | reply[9]) != (ushort)Manufacturer.NotAvailable);
                 if (devFound)
                 {
                     data.Rorg = rorg;

@@ -623,7 +623,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus.EnOcModbus
 
 		public bool IsManufacturerKnown
 		{
-                        get { return !(this.rd.NewDevice.ManufacturerID == 9999); }
+                        get { return !(this.rd.NewDevice.ManufacturerID == (ushort)Manufacturer.NotAvailable); }
 		}
 
 		public ushort SignalStrength { get; set; }
