@@ -83,7 +83,7 @@ namespace Nortaza.Gateway
         {
             readonly Gateway _gateway;
 
-            public GatewayPoller(Gateway gateway) : base(666) { _gateway = gateway; }
+            public GatewayPoller(Gateway gateway) : base() { _gateway = gateway; }
 
             public bool CanPoll { get; set; }
 
