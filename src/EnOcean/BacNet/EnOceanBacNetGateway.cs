@@ -189,13 +189,12 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 		{
 			Utility.CheckTypeThrow(gateway, typeof(IEnOceanBacNetGateway), nameof(gateway));
 
-			EnOceanBacNetGatewayData data = Data;
 			EnOceanBacNetGatewayData otherData = ((IEnOceanBacNetGateway)gateway).Data;
 
-			data.GatewaySettings.GetConfigFrom(otherData.GatewaySettings);
+			Data.GatewaySettings.GetConfigFrom(otherData.GatewaySettings);
 
 			var otherChannels = otherData.RxChannels.GetEnumerator();
-			foreach (var channel in data.RxChannels)
+			foreach (var channel in Data.RxChannels)
 			{
 				otherChannels.MoveNext();
 				channel.GetConfigFrom(otherChannels.Current);
@@ -267,10 +266,9 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 		{
 			Utility.CheckTypeThrow(gateway, typeof(IEnOceanBacNetGateway), nameof(gateway));
 
-			EnOceanBacNetGatewayData data = Data;
 			EnOceanBacNetGatewayData otherData = ((IEnOceanBacNetGateway) gateway).Data;
 
-			var diffRxChannels = Utility.GetDifferentConfig(otherData.RxChannels, data.RxChannels);
+			var diffRxChannels = Utility.GetDifferentConfig(otherData.RxChannels, Data.RxChannels);
 
 			if (cancellationToken.IsCancellationRequested) return;
 			writer.Write(otherData.GatewaySettings); // throws AlarmException
