@@ -109,8 +109,7 @@ namespace Nortaza.Gateway.EnOcean.Modbus
             regs[20] = QIsFull;
             regs[21] = QLogIndex;
 
-            var rawRegs = chRaw.ToRegisters();
-            rawRegs.CopyTo(regs, 30);
+            chRaw?.ToRegisters().CopyTo(regs, 30);
 
             return regs;
         }

@@ -47,8 +47,8 @@ namespace Nortaza.Gateway.EnOcean.Modbus.DataInterpretation
 
 	internal static class Formats
 	{
-		public const string Byte = "s8";
-		public const string SByte = "u8";
+		public const string SByte = "s8";
+		public const string Byte = "u8";
 		public const string Ushort = "u16";
 		public const string Short = "s16";
 		public const string Enum = "e";
