@@ -163,7 +163,7 @@ namespace Nortaza.Gateway.EnOcean.BacNet
             {
                 Refresh(data.GatewayID);
                 Refresh(data.NewDevice);
-                Refresh(data.RxChannels, CancellationToken.None);
+                Refresh(data.RxChannels, cancellationToken);
             }
 
             public override void Refresh(GatewayID data)
