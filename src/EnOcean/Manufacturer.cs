@@ -184,7 +184,7 @@ namespace Nortaza.Gateway.EnOcean
         NanjingPutianelecommunicationsCo = 0x4F,
         Terralux = 0x50,
         menred = 0x51,
-        iEXERGYGmbH = 0x51,
+        iEXERGYGmbH = 0x52,
         OventropGmbHCoKG = 0x53,
         BuildingAutomationProducts = 0x54,
         FunctionalDevices_Inc = 0x55,
