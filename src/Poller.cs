@@ -33,10 +33,13 @@ namespace Nortaza.Gateway
 
         public void PollNow()
         {
-            if (_isBusy) throw new InvalidOperationException("The poller is busy.");
+            lock (_sync)
+            {
+                if (_isBusy) throw new InvalidOperationException("The poller is busy.");
+                _isBusy = true;
+            }
             try
             {
-                _isBusy = true;
                 Poll();
             }
             finally
@@ -50,7 +53,6 @@ namespace Nortaza.Gateway
         {
             if (_isRunning) return;
             _afterBusy = null;
-            _isBusy = false;
             _pollingTimer.Start();
             _isRunning = true;
         }
