@@ -114,8 +114,14 @@ namespace Nortaza.Gateway
             IPoller poller = GetPoller();
             bool startWhenFinished = poller.IsRunning;
             poller.StopPolling();
-            action?.Invoke();
-            if (startWhenFinished) poller.StartPolling();
+            try
+            {
+                action?.Invoke();
+            }
+            finally
+            {
+                if (startWhenFinished) poller.StartPolling();
+            }
         }
 
         public override string ToString()
